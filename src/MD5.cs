@@ -90,11 +90,16 @@ namespace MeldaRix.Services
         #region SHA1 test methods
 
         /// <summary>
-        ///     Converts the UTF-8 bytes of a string to a hexadecimal string.
+        ///     Calculates a SHA-1 hash of the UTF-8 bytes of a string.
         /// </summary>
+        /// <param name="data">A string value to hash.</param>
+        /// <returns>The hash as a hexadecimal string.</returns>
         public static string GetSha1String(string data)
         {
-            return BytesToHex(Encoding.UTF8.GetBytes(data));
+            using (var sha1 = SHA1.Create())
+            {
+                return BytesToHex(sha1.ComputeHash(Encoding.UTF8.GetBytes(data)));
+            }
         }
 
         #endregion

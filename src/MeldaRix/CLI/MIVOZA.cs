@@ -151,7 +151,7 @@ namespace MeldaRix.CLI
 			else
 			{
 				ww = new WasabiWrapper();
-				ww.ConfigureWasabi(subdomain, "vendor.example");
+				ww.ConfigureWasabi(subdomain, tld);
 				if ( !ww.Success )
 					FailWith("Initial MeldaRix connection failed\nCODE " + ww.ErrorCode.ToUpper() + "\n" + ww.ErrorMessage);
 			}
@@ -1713,6 +1713,10 @@ namespace MeldaRix.CLI
 			uploader.BuildFullArgs(args);
 
 			Arguments arg = new Arguments(args);
+
+			//end the session while the runtime still serves requests; under Mono the finalizer's
+			//logout would wait out the runtime's shutdown
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if (uploader.ww != null) uploader.ww.Dispose(); };
 
 			uploader.FalseStart(arg);			
 		}

@@ -1,0 +1,37 @@
+using System;
+using LitJson;
+
+namespace MeldaRix.Services
+{
+    /// <summary>
+    /// One item of the REST folder/list reply. A missing or mistyped member leaves its field at
+    /// the default.
+    /// </summary>
+    public class DirectoryEntry3
+    {
+        public string Type;
+        public string ID;
+        public string ParentID;
+        public string Name;
+        public string FileName;
+        public string Hash;
+        public long SizeBytes;
+        public int FileCount;
+        public DateTime? UploadedDate;
+
+        public DirectoryEntry3(JsonData json)
+        {
+            var obj = new JsonObject(json);
+            Type = obj.Get("Type");
+            ID = obj.Get("ID");
+            ParentID = obj.Get("ParentID");
+            Name = obj.Get("Name");
+            FileName = obj.Get("FileName");
+            Hash = obj.Get("Hash");
+            // Small numbers come back from LitJson as int rather than long.
+            SizeBytes = obj.GetLong("SizeBytes") ?? obj.GetInt("SizeBytes") ?? 0;
+            FileCount = obj.GetInt("FileCount") ?? 0;
+            UploadedDate = obj.GetDate("UploadedDate");
+        }
+    }
+}

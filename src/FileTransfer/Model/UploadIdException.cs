@@ -1,0 +1,11 @@
+using System;
+
+namespace MeldaRix.Services.FileTransfer.Model
+{
+    public class UploadIdException : Exception
+    {
+        public UploadIdException(string message) : base(message)
+        {
+        }
+    }
+}

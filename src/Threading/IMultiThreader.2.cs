@@ -1,0 +1,6 @@
+namespace MeldaRix.Services.Threading
+{
+    public interface IMultiThreader<T> : IMultiThreader
+    {
+    }
+}

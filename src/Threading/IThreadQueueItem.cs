@@ -1,0 +1,9 @@
+using System;
+
+namespace MeldaRix.Services.Threading
+{
+    public interface IThreadQueueItem : IDisposable
+    {
+        void Execute();
+    }
+}
