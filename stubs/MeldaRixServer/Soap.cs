@@ -212,12 +212,9 @@ public static class Soap
                 c.Out("authID", store.NewSession(null).ID);
                 return c.AppUrl + "/";
             case "GetUploadEncParamsAnon":
-                Share? request;
-                lock (store.Lock)
-                    request = store.Shares.GetValueOrDefault(c.S("parentIDorPath") ?? "");
-                if (request == null || request.Type != "request" || !store.Items.TryGetValue(request.FolderID, out var requestFolder))
-                    throw new ServiceFault("NOTFOUND", "Request " + c.S("parentIDorPath") + " not found");
-                var encParams = store.EncParamsFor(requestFolder, store.Users.First(u => u.ID == request.OwnerID));
+                var requestFolder = store.RequestFolder(c.S("parentIDorPath"))
+                    ?? throw new ServiceFault("NOTFOUND", "Request " + c.S("parentIDorPath") + " not found");
+                var encParams = store.EncParamsFor(requestFolder, store.Users.First(u => u.ID == requestFolder.OwnerID));
                 c.Out("authID", store.NewSession(null).ID);
                 return encParams;
 

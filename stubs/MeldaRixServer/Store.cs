@@ -271,6 +271,13 @@ public partial class Store
         }
     }
 
+    /// <summary>The folder a request share takes uploads into, null when the ID names no request share.</summary>
+    public Item? RequestFolder(string? shareID)
+    {
+        lock (Lock)
+            return Shares.TryGetValue(shareID ?? "", out var share) && share.Type == "request" ? Items.GetValueOrDefault(share.FolderID) : null;
+    }
+
     /// <summary>Appends a line to the reports file, where a run can read it.</summary>
     public void Record(string kind, string text)
     {

@@ -46,7 +46,7 @@ public static class Uploads
         var authid = Q(c, "authid");
         store.SessionOf(authid);
         var pid = Q(c, "pid");
-        var folder = RequestFolder(store, pid) ?? store.FolderOf(store.UserOf(authid), pid);
+        var folder = store.RequestFolder(pid) ?? store.FolderOf(store.UserOf(authid), pid);
         var encParams = store.EncParamsFor(folder, store.Users.First(u => u.ID == folder.OwnerID));
         var target = "&pid=" + Uri.EscapeDataString(pid) + "&overwrite=" + Flag(c, "overwrite").ToString().ToLower() + "&encparams=" + encParams;
         var sc = "https://" + c.Request.Host + "/";
@@ -107,14 +107,8 @@ public static class Uploads
 
     static string NewID() => "up" + Guid.NewGuid().ToString("n");
 
-    static Item? RequestFolder(Store store, string pid)
-    {
-        lock (store.Lock)
-            return store.Shares.TryGetValue(pid, out var share) && share.Type == "request" ? store.Items.GetValueOrDefault(share.FolderID) : null;
-    }
-
     /// <summary>The upload's target: a request share's folder when pid names one, else the folder of the encparams.</summary>
-    static Item Folder(Store store, HttpContext c) => RequestFolder(store, Q(c, "pid")) ?? store.FromEncParams(Q(c, "encparams")).Folder;
+    static Item Folder(Store store, HttpContext c) => store.RequestFolder(Q(c, "pid")) ?? store.FromEncParams(Q(c, "encparams")).Folder;
 
     static void Check(byte[] data, string hash)
     {

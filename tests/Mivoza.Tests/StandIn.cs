@@ -47,8 +47,6 @@ namespace Mivoza.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            server.OutputDataReceived += (s, e) => { };
-            server.ErrorDataReceived += (s, e) => { };
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
             for (var i = 0; i < 120 && !Listening(); i++)
