@@ -689,9 +689,10 @@ namespace MeldaRix.Services
                 Dictionary<string, string> dictionary = new Dictionary<string, string>();
                 dictionary.Add("id", id);
                 dictionary.Add("authid", this.LI.AuthenticationID);
-                // The REST reply's value is returned as text, and Success is left as it was on
-                // success.
-                return this.CallRestApi("file", "download", (IDictionary<string, string>)dictionary, false).ToString();
+                // The REST reply's value is returned as text.
+                string str = this.CallRestApi("file", "download", (IDictionary<string, string>)dictionary, false).ToString();
+                this._SetSucessValues();
+                return str;
             }
             catch (Exception ex)
             {
@@ -1260,7 +1261,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                return this.wasabi.AppReport(this.LI.AuthenticationID, this.myAppCode, version);
+                bool flag = this.wasabi.AppReport(this.LI.AuthenticationID, this.myAppCode, version);
+                this._SetSucessValues();
+                return flag;
             }
             catch (SoapException ex)
             {

@@ -431,7 +431,7 @@ namespace MeldaRix.Services.WasabiWS {
         /// <remarks/>
         [System.Web.Services.WebMethodAttribute(MessageName="ReportWipe2")]
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://meldarix.com/wasabi/1.0/ReportWipe2", RequestElementName="ReportWipe2", RequestNamespace="http://meldarix.com/wasabi/1.0", ResponseElementName="ReportWipe2Response", ResponseNamespace="http://meldarix.com/wasabi/1.0", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
-        [return: System.Xml.Serialization.XmlElementAttribute("ReportWipe2Result")]
+        [return: System.Xml.Serialization.XmlArrayAttribute("ReportWipe2Result")]
         public string[] ReportWipe(string applicationCode, string applicationAuthString, string deviceID, DeviceUserWipe[] wipedUsers) {
             object[] results = this.Invoke("ReportWipe2", new object[] {
                         applicationCode,

@@ -55,6 +55,7 @@ public static class Soap
             });
         }
         context.Response.ContentType = "text/xml; charset=utf-8";
+        context.Response.ContentLength = reply.Length;
         await context.Response.Body.WriteAsync(reply);
     }
 

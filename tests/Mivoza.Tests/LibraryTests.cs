@@ -61,7 +61,9 @@ namespace Mivoza.Tests
             Assert.NotEqual(first, li.AuthenticationID);
             Assert.NotEqual(li.AuthenticationID, ww.AuthenticateAuthID(Code, Auth, li.AuthenticationID, "", out userID, out _).AuthenticationID);
             Assert.Equal(AliceID, userID);
+            var received = WrappedWasabiWS.TotalBytesReceived;
             Assert.Equal("Documents", ww.GetItemInfo("/Documents").Name);
+            Assert.True(WrappedWasabiWS.TotalBytesReceived > received);
             using (var clone = ww.Clone())
             {
                 Assert.NotEqual(ww.LI.AuthenticationID, clone.LI.AuthenticationID);
@@ -183,7 +185,9 @@ namespace Mivoza.Tests
             using (var client = new WebClient())
             {
                 Assert.Equal(WelcomeText, client.DownloadString(ww.GetDownloadUrlSingleFile(Welcome)));
+                Assert.Equal("ERROR NON-WASABI", ww.GetDownloadUrlSingleFile3(Unique("fi")) + " " + ww.ErrorCode);
                 Assert.Equal(WelcomeText, client.DownloadString(ww.GetDownloadUrlSingleFile3(id)));
+                Ok(ww);
             }
             Assert.EndsWith("/", ww.LI.StorageCenterUrl);
             var tokens = ww.GetDownloadTokensMultipleFiles(new[] { id, ww.GetItemInfo("/Documents/Reports/q1.txt").ID });
@@ -249,6 +253,7 @@ namespace Mivoza.Tests
             Assert.Equal(device, ww.RegisterDeviceUserWithType("lib laptop", "Windows", device));
             Assert.Equal(new[] { AliceID }, ww.CheckWipe(Code, Auth, "dv-laptop-1"));
             Assert.Empty(ww.ReportWipe(Code, Auth, "dv-laptop-1", new List<string> { "us0000000000000002" }));
+            Assert.Empty(ww.ReportWipe(Code, Auth, "dv-laptop-1", new List<DeviceUserWipe> { new DeviceUserWipe { UserID = "us0000000000000002" } }));
             Assert.Equal(new[] { AliceID }, ww.CheckWipe(Code, Auth, "dv-laptop-1"));
             Assert.Equal(new[] { AliceID }, ww.ReportWipe(Code, Auth, "dv-laptop-1", new List<DeviceUserWipe> { new DeviceUserWipe { UserID = AliceID } }));
             Assert.Empty(ww.CheckWipe(Code, Auth, "dv-laptop-1"));
@@ -263,7 +268,9 @@ namespace Mivoza.Tests
             ww.ReportError(tag, "went wrong");
             Ok(ww);
             Assert.True(ww.SendErrorLog(Code, Auth, tag, "log body", new Dictionary<string, byte[]> { { "mivoza.log", new byte[5] } }));
+            ww.GetItemInfo("/" + Unique("missing-"));
             Assert.True(ww.AppReport(tag));
+            Ok(ww);
             foreach (var line in new[] { "ReportError: " + tag + ": went wrong", "SendErrorLog: " + tag + ": log body [attachments: mivoza.log (5 bytes)]", "AppReport: " + Alice + " " + Code + " " + tag })
                 Assert.Contains(line, Reports());
         }

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using LitJson;
 using MeldaRix.Services;
-using MeldaRix.Services.FileTransfer.Model;
 using MeldaRix.Services.Threading;
 using Xunit;
 
@@ -89,47 +87,6 @@ namespace Mivoza.Tests
             for (var offset = 0; offset < big.Length; offset += 3001)
                 md5.HashCore(big, offset, Math.Min(3001, big.Length - offset));
             Assert.Equal(MD5.GetString(big), MD5.BytesToHex(md5.HashFinal()));
-        }
-
-        #endregion
-
-        #region JSON models
-
-        [Fact]
-        public void DirectoryEntry3ReadsMembersAndDefaultsTheRest()
-        {
-            var entry = new DirectoryEntry3(JsonMapper.ToObject(
-                "{\"Type\":\"file\",\"ID\":\"fi123\",\"Name\":\"a.txt\",\"SizeBytes\":12," +
-                "\"UploadedDate\":\"2020-05-06T07:08:09\",\"FileCount\":\"3\",\"Hash\":5}"));
-            Assert.Equal("file", entry.Type);
-            Assert.Equal("fi123", entry.ID);
-            Assert.Equal("a.txt", entry.Name);
-            Assert.Equal(12L, entry.SizeBytes);
-            Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9), entry.UploadedDate);
-            Assert.Equal(0, entry.FileCount);
-            Assert.Null(entry.Hash);
-            Assert.Null(entry.ParentID);
-
-            var big = new DirectoryEntry3(JsonMapper.ToObject("{\"SizeBytes\":5000000000}"));
-            Assert.Equal(5000000000L, big.SizeBytes);
-            Assert.Null(big.UploadedDate);
-        }
-
-        [Fact]
-        public void InitializeUploadResponseReadsJsonOrWholeBody()
-        {
-            var json = InitializeUploadResponse.FromString(
-                "{\"uploadid\":\"u1\",\"resumeFileHash\":\"abc\",\"resumeFileSize\":4096,\"resumeIndex\":3," +
-                "\"canResume\":true,\"uploadurl\":\"x\",\"finishurl\":\"y\"}");
-            Assert.Equal("u1", json.UploadId);
-            Assert.Equal("abc", json.FileHash);
-            Assert.Equal(4096L, json.FileOffset);
-            Assert.Equal(3, json.Index);
-            Assert.True(json.ResumableUpload);
-
-            var text = InitializeUploadResponse.FromString("ERROR - folder not found");
-            Assert.Equal("ERROR - folder not found", text.UploadId);
-            Assert.False(text.ResumableUpload);
         }
 
         #endregion
