@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
+using MeldaRix.Libraries.RemoteStorage;
 using MeldaRix.Services.FileTransfer.Model;
 using MeldaRix.Services.Threading;
 
@@ -54,7 +54,7 @@ namespace MeldaRix.Services.FileTransfer
             var bytes = ReadPart();
             var hash = string.IsNullOrEmpty(_partHash) ? MD5.GetString(bytes) : _partHash;
 
-            var result = Post(_uploadUrl + "&index=" + _index + "&hash=" + hash, bytes);
+            var result = Http.Send(_uploadUrl + "&index=" + _index + "&hash=" + hash, "application/octet-stream", _uploadInfo.HttpTimeout, bytes);
             if (result != "true")
             {
                 throw new Exception(string.Format("Upload of part {0} failed, the server answered: {1}", _index, result));
@@ -94,26 +94,6 @@ namespace MeldaRix.Services.FileTransfer
                     read += num;
                 }
                 return bytes;
-            }
-        }
-
-        private string Post(string url, byte[] bytes)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(url);
-            request.Method = "POST";
-            request.ContentType = "application/octet-stream";
-            request.ContentLength = bytes.Length;
-            request.Timeout = _uploadInfo.HttpTimeout;
-
-            using (var requestStream = request.GetRequestStream())
-            {
-                requestStream.Write(bytes, 0, bytes.Length);
-            }
-
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return reader.ReadToEnd();
             }
         }
 
