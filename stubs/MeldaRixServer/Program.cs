@@ -1,5 +1,6 @@
 // Stand-in for the MeldaRix service, for tests and local runs: its SOAP web service, REST pages and
-// storage-center pages over HTTPS on port 443, for any host name, with a certificate made at start.
+// storage-center pages over HTTPS on port 443, for any host name, with a certificate for the
+// service's host names (*.vendor.example, *.meldarix.com).
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
@@ -7,10 +8,22 @@ using MeldaRixServer;
 
 var store = Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
 
-using var rsa = RSA.Create(2048);
-var request = new CertificateRequest("CN=MeldaRix stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-using var selfSigned = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
-var certificate = X509CertificateLoader.LoadPkcs12(selfSigned.Export(X509ContentType.Pkcs12), null);
+// The certificate is made at the first start and kept beside the stand-in with its PEM copy
+// (stand-in.crt), which a machine's trust store takes (see README).
+var pfx = Path.Combine(AppContext.BaseDirectory, "stand-in.pfx");
+if (!File.Exists(pfx))
+{
+    using var rsa = RSA.Create(2048);
+    var request = new CertificateRequest("CN=MeldaRix stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    var names = new SubjectAlternativeNameBuilder();
+    names.AddDnsName("*.vendor.example");
+    names.AddDnsName("*.meldarix.com");
+    request.CertificateExtensions.Add(names.Build());
+    using var selfSigned = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(10));
+    File.WriteAllBytes(pfx, selfSigned.Export(X509ContentType.Pkcs12));
+    File.WriteAllText(Path.ChangeExtension(pfx, ".crt"), selfSigned.ExportCertificatePem());
+}
+var certificate = X509CertificateLoader.LoadPkcs12FromFile(pfx, null);
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft", LogLevel.Warning);

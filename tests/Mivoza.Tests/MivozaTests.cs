@@ -146,6 +146,19 @@ namespace Mivoza.Tests
         }
 
         [Fact]
+        public void DownloadFolderWithMoveKeepsTheFilesItSkipped()
+        {
+            Put(folderID, "a.txt", "remote a");
+            Put(folderID, "b.txt", "b");
+            Write("a.txt", "local a");
+            AssertRan(Mivoza("-l", local, "-sf", "/" + folderName, "-download", "-deep", "-move"));
+
+            Assert.Equal("local a", File.ReadAllText(Path.Combine(local, "a.txt")));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(local, "b.txt")));
+            Assert.Equal(new[] { "/a.txt" }, Remote(folderID).Keys);
+        }
+
+        [Fact]
         public void StrictSyncDownMirrorsTheRemoteFolder()
         {
             Put(folderID, "a.txt", "new a");

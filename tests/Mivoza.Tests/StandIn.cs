@@ -13,7 +13,7 @@ namespace Mivoza.Tests
 {
     /// <summary>
     /// Starts the built stand-in of stubs/MeldaRixServer for the test run, or reuses one that is
-    /// already listening, and accepts its certificate as the program does under Mono.
+    /// already listening, and has this machine's Mono trust its certificate, which the program checks.
     /// </summary>
     public class StandIn : IDisposable
     {
@@ -35,23 +35,32 @@ namespace Mivoza.Tests
         public StandIn()
         {
             LicentiousSsl.ImplementNewPolicy();
-            if (Listening())
-                return;
             var dll = new DirectoryInfo(Path.Combine(Root, "stubs", "MeldaRixServer", "bin"))
                 .GetFiles("MeldaRixServer.dll", SearchOption.AllDirectories)
                 .OrderByDescending(f => f.LastWriteTimeUtc).First();
-            server = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll.FullName + "\"")
+            if (!Listening())
             {
-                WorkingDirectory = dll.DirectoryName,
+                server = Start("dotnet", "\"" + dll.FullName + "\"", dll.DirectoryName);
+                for (var i = 0; i < 120 && !Listening(); i++)
+                    Thread.Sleep(500);
+                Assert.True(Listening(), "the stand-in did not start on " + Host + ":443");
+            }
+            using (var trust = Start("cert-sync", "--user stand-in.crt", dll.DirectoryName))
+                trust.WaitForExit();
+        }
+
+        private static Process Start(string program, string arguments, string directory)
+        {
+            var process = Process.Start(new ProcessStartInfo(program, arguments)
+            {
+                WorkingDirectory = directory,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-            for (var i = 0; i < 120 && !Listening(); i++)
-                Thread.Sleep(500);
-            Assert.True(Listening(), "the stand-in did not start on " + Host + ":443");
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
         }
 
         private static bool Listening()

@@ -131,9 +131,8 @@ namespace MeldaRix.CLI
 
 			if (IsMono())
 			{
-				//Overrides Mono's specific SSL Policy and replaces it with a more liberal policy.
-				//We do this since Mono from version 2.4.2 runs a procedure that checks the 
-				//certificate validity on every HTTP request.
+				//Sets Mono's SSL policy to the standard check: the server's certificate must lead
+				//to a trusted root and name the host.
 				LicentiousSsl.ImplementNewPolicy();
 			}
 
@@ -282,6 +281,7 @@ namespace MeldaRix.CLI
 				state = methodR + "Cleaning up local files";
 				if (verbose)
 					LogInfo(state, false);
+				localFiles.Add(new DirectoryInfo(localPath).FullName);
 				localFiles.Sort();
 				DeleteLocalFiles(localFiles, new DirectoryInfo(localPath));
 			}
@@ -657,6 +657,7 @@ namespace MeldaRix.CLI
 			{
 				if(debug)
 					w.WriteLine("ERROR: "+ex.ToString());
+				throw;
 			}
 			finally
 			{
@@ -759,7 +760,6 @@ namespace MeldaRix.CLI
 				}
 				else
 					retriesNeeded = Http.GetToDisk(url, file.FullName, timeout, null);
-				downloaded++;
 				if (retriesNeeded > 0 && retriesNeeded < 4 && verbose)
 					Console.WriteLine(retriesNeeded + "/3 retries");
 				else if (retriesNeeded >= 4)
@@ -769,6 +769,7 @@ namespace MeldaRix.CLI
 					failed++;
 					return false;
 				}
+				downloaded++;
 
 				if ( deleteAfter )
 				{
@@ -819,6 +820,7 @@ namespace MeldaRix.CLI
 				Console.WriteLine("Downloading MeldaRix folder \"" + topDirInfo.Name + "\" to " + localPath);
 			List<string> ids = new List<string>();
 			Dictionary<string, DirectoryEntry> sfIDtoInfo = new Dictionary<string, DirectoryEntry>();
+			bool fail = false;
 			foreach ( DirectoryEntry child in root )
 			{
 				if ( child.Type.ToLower()=="file" )
@@ -831,6 +833,7 @@ namespace MeldaRix.CLI
 						{
 							if (verbose)
 								Console.WriteLine("File " + loc.FullName + " already exists, removing from download queue");
+							fail = true;
 						}
 						else
 						{
@@ -869,7 +872,6 @@ namespace MeldaRix.CLI
 			{
 				newUrl = "";
 			}
-			bool fail = false;
 			for ( int i=0; i<ids.Count; i++ )
 			{
 				if ( (i+1)<ids.Count )
@@ -1111,7 +1113,8 @@ namespace MeldaRix.CLI
 			List<FileInfo> files = new List<FileInfo>();
 			try
 			{
-				local = new DirectoryInfo( localPath.Substring( 0, localPath.Length-shortPattern.Length-1 ) );
+				if ( shortPattern!=localPath )
+					local = new DirectoryInfo( localPath.Substring( 0, localPath.Length-shortPattern.Length-1 ) );
 			}
 			catch(Exception ex)
 			{
@@ -1290,7 +1293,6 @@ namespace MeldaRix.CLI
 			}
 			catch
 			{
-				failed++;
 				return "Error opening file " + filename + " - in use by another process.";
 			}
 			if (verbose)
@@ -1379,7 +1381,7 @@ namespace MeldaRix.CLI
 				int iprog = (int)dProg;
 				if (lastPrinted != iprog)
 				{
-					Console.Write("");
+					Console.Write("\r");
 					Console.Write("0%[");
 					int j = 0;
 					for (; j < iprog; j++)
@@ -1392,7 +1394,7 @@ namespace MeldaRix.CLI
 			}
 			else
 			{
-				Console.Write("");
+				Console.Write("\r");
 				Console.Write("0%[");
 			}
 		}
