@@ -28,8 +28,7 @@ namespace MeldaRix.Services
             Name = obj.Get("Name");
             FileName = obj.Get("FileName");
             Hash = obj.Get("Hash");
-            // Small numbers come back from LitJson as int rather than long.
-            SizeBytes = obj.GetLong("SizeBytes") ?? obj.GetInt("SizeBytes") ?? 0;
+            SizeBytes = obj.GetLong("SizeBytes") ?? 0;
             FileCount = obj.GetInt("FileCount") ?? 0;
             UploadedDate = obj.GetDate("UploadedDate");
         }

@@ -6,7 +6,7 @@ namespace MeldaRix.Services
 {
     /// <summary>
     /// Read-only view over a JSON object. The getters return null when a key is missing or holds a
-    /// different type, instead of throwing.
+    /// different type (GetLong also takes an int), instead of throwing.
     /// </summary>
     internal class JsonObject
     {
@@ -36,7 +36,7 @@ namespace MeldaRix.Services
         public long? GetLong(string key)
         {
             var val = this[key];
-            return val.IsLong ? val.GetLong() : (long?)null;
+            return val.IsLong ? val.GetLong() : val.IsInt ? val.GetInt() : (long?)null;
         }
 
         public int? GetInt(string key)

@@ -119,12 +119,18 @@ namespace MeldaRix.Services
             int readLength;
             var md5 = new MD5Managed();
             md5.Initialize();
-            do
+            try
             {
-                readLength = fileStream.Read(buffer, 0, bufferSize);
-                if (readLength > 0) md5.HashCore(buffer, 0, readLength);
-            } while (readLength > 0);
-            fileStream.Close();
+                do
+                {
+                    readLength = fileStream.Read(buffer, 0, bufferSize);
+                    if (readLength > 0) md5.HashCore(buffer, 0, readLength);
+                } while (readLength > 0);
+            }
+            finally
+            {
+                fileStream.Close();
+            }
 
             var hash = md5.HashFinal();
             return hash;

@@ -189,10 +189,10 @@ namespace MeldaRix.Services
             {
                 string loggedInUserID;
                 string loggedInAccountID;
-                return new WasabiWrapper(this.myAppCode, this.myAuthString, this.myUsername, this.myPassword, this.mySubdomain, out loggedInUserID, out loggedInAccountID, this.knownIP, "meldarix.com", "");
+                return new WasabiWrapper(this.myAppCode, this.myAuthString, this.myUsername, this.myPassword, this.mySubdomain, out loggedInUserID, out loggedInAccountID, this.knownIP, this.myTLD, "");
             }
             else
-                return new WasabiWrapper(this.myAppCode, this.myAuthString, this.myUsername, this.myPassword, this.mySubdomain);
+                return new WasabiWrapper(this.myAppCode, this.myAuthString, this.myUsername, this.myPassword, this.mySubdomain, this.WasabiTimeoutMs, this.myTLD);
         }
 
         /// <summary>
@@ -1308,9 +1308,10 @@ namespace MeldaRix.Services
         {
             string authID;
             // The anonymous storage center URL and auth ID are fetched before the file check, and
-            // are used instead of the login values. A failed fetch leaves both as "ERROR", which
-            // then goes into the upload URLs.
+            // are used instead of the login values. A failed fetch ends the upload with its error.
             string centerUrlAndAuthId = this.GetStorageCenterUrlAndAuthID(out authID);
+            if (!this.Success)
+                return "ERROR";
             FileInfo localFile = new FileInfo(localFilepath);
             if (!localFile.Exists)
             {
@@ -1418,7 +1419,8 @@ namespace MeldaRix.Services
                         else
                         {
                             int num1 = 4;
-                            string str2 = "";
+                            // Starts as ERROR, so attempts that all throw end as a failure.
+                            string str2 = "ERROR";
                             // HashFinal is called once, only for the last chunk, after all bytes
                             // have been hashed. The hash is computed before the retry loop so
                             // every attempt sends the same value.
@@ -1651,7 +1653,7 @@ namespace MeldaRix.Services
                 Dictionary<string, string> dictionary = new Dictionary<string, string>();
                 dictionary.Add("authid", authID);
                 dictionary.Add("tool", tool);
-                dictionary.Add("filename", Uri.EscapeDataString(remoteFilename));
+                dictionary.Add("filename", remoteFilename);
                 dictionary.Add("filesize", fileLength.ToString());
                 dictionary.Add("pid", parentID);
                 dictionary.Add("overwrite", overwrite.ToString().ToLower());

@@ -249,14 +249,15 @@ namespace MeldaRix.Services.FileTransfer
             // args must be a FileUploadProgressArgs; any other EventArgs throws
             // InvalidCastException.
             var progressArgs = (FileUploadProgressArgs)args;
+            long bytesUploaded;
             lock (COUNTER_LOCK)
             {
-                _bytesUploaded += progressArgs.BytesUploaded;
+                bytesUploaded = _bytesUploaded += progressArgs.BytesUploaded;
             }
 
             if (_uploadRequest.StatusHandler != null)
             {
-                _uploadRequest.StatusHandler(_bytesUploaded, _fileSize);
+                _uploadRequest.StatusHandler(bytesUploaded, _fileSize);
             }
         }
 

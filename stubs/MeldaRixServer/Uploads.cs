@@ -58,10 +58,9 @@ public static class Uploads
                 return sc + "upload-singlechunk.aspx?authid=" + authid + "&filename=" + Uri.EscapeDataString(Q(c, "filename")) + target;
             case "upload-stream":
                 var id = NewID();
-                // The client sends this op's file name already escaped, so it goes into the URL as it came.
                 return new
                 {
-                    prepUrl = sc + "upload-streaming-1.aspx?authid=" + authid + "&uploadid=" + id + "&filename=" + Q(c, "filename"),
+                    prepUrl = sc + "upload-streaming-1.aspx?authid=" + authid + "&uploadid=" + id + "&filename=" + Uri.EscapeDataString(Q(c, "filename")),
                     url = sc + "upload-streaming-2.aspx?authid=" + authid + "&uploadid=" + id + target
                 };
             case "upload-resumable":

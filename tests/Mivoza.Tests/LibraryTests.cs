@@ -67,6 +67,7 @@ namespace Mivoza.Tests
             using (var clone = ww.Clone())
             {
                 Assert.NotEqual(ww.LI.AuthenticationID, clone.LI.AuthenticationID);
+                Assert.Equal(ww.LI.StorageCenterUrl, clone.LI.StorageCenterUrl);
                 Assert.Equal("Documents", clone.GetItemInfo("/Documents").Name);
             }
         }
@@ -144,6 +145,7 @@ namespace Mivoza.Tests
             var contents = ww.GetDirectoryContents(flat[0].ID);
             Assert.Equal(new[] { "file|top.txt", "folder|Sub" }, contents.Select(e => e.Type + "|" + e.Name).OrderBy(e => e));
             Assert.Equal(top.Hash, contents.Single(e => e.ID == top.ID).Hash);
+            Assert.Equal(top.SizeBytes, contents.Single(e => e.ID == top.ID).SizeBytes);
             Assert.Equal(new[] { "Sub" }, ww.GetDirectoryContents(flat[0].ID, true).Select(e => e.Name));
             Assert.Contains(ww.GetDirectoryContentsFromRoot(true), e => e.ID == flat[0].ID);
             Assert.True(ww.UpdateHashes() >= 0);

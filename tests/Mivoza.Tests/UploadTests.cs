@@ -70,7 +70,7 @@ namespace Mivoza.Tests
         {
             var ww = StandIn.SignIn();
             var local = MakeFile(size);
-            var name = Path.GetFileName(local);
+            var name = "Q3 & Q4 " + Path.GetFileName(local);
 
             var id = ww.SendFile(local, name, folder, Batch(), ww.GetUploadEncParams(folder), false, true, false, "mivoza", null);
 
@@ -181,6 +181,16 @@ namespace Mivoza.Tests
             Assert.Equal("NOTFOUND", ww.ErrorCode);
             Assert.Equal("ERROR", ww.SendFileAnon(missing, "missing.bin", "/Documents", Batch(), encParams, false, true, false, "mivoza", "https://" + StandIn.Host + "/", null));
             Assert.Equal("NOTFOUND", ww.ErrorCode);
+        }
+
+        [Fact]
+        public void UnreachableServiceStopsAnAnonymousUpload()
+        {
+            var anon = new WasabiWrapper();
+            anon.ConfigureWasabi("nosuch", "vendor.example");
+
+            Assert.Equal("ERROR", anon.SendFileAnon(MakeFile(1000), "a.bin", "r0123456789abcdef", Batch(), "", false, true, false, "mivoza", "https://nosuch.vendor.example/", null));
+            Assert.Equal("NON-WASABI", anon.ErrorCode);
         }
 
         [Fact]
