@@ -9,12 +9,13 @@ using MeldaRixServer;
 var store = Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
 
 // The certificate is made at the first start and kept beside the stand-in with its PEM copy
-// (stand-in.crt), which a machine's trust store takes (see README).
+// (stand-in.crt), which a machine's trust store takes (see README). Each one has a name of its own:
+// Mono's store keeps one certificate a name, and cert-sync takes no new one under a name it holds.
 var pfx = Path.Combine(AppContext.BaseDirectory, "stand-in.pfx");
 if (!File.Exists(pfx))
 {
     using var rsa = RSA.Create(2048);
-    var request = new CertificateRequest("CN=MeldaRix stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    var request = new CertificateRequest($"CN=MeldaRix stand-in {Guid.NewGuid():N}", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
     var names = new SubjectAlternativeNameBuilder();
     names.AddDnsName("*.vendor.example");
     names.AddDnsName("*.meldarix.com");
