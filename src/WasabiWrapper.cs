@@ -45,7 +45,7 @@ namespace MeldaRix.Services
         public static bool UseGzipCompression = true;
         public WrappedWasabiWS wasabi;
         public LoginInformation LI;
-        public OutlookInformation OI = (OutlookInformation)null;
+        public OutlookInformation OI = null;
         public bool Success;
         public string ErrorCode;
         public string ErrorMessage;
@@ -183,7 +183,7 @@ namespace MeldaRix.Services
                 this.Success = false;
                 this.ErrorCode = "WASABI";
                 this.ErrorMessage = "Cannot Clone() an unauthenticated instance of WasabiWrapper";
-                return (WasabiWrapper)null;
+                return null;
             }
             if (this.knownIP.Length > 0)
             {
@@ -218,7 +218,7 @@ namespace MeldaRix.Services
                 // proxy.
                 this.wasabi.CookieContainer = new CookieContainer();
                 this.wasabi.Credentials = CredentialCache.DefaultCredentials;
-                this.wasabi.Url = string.Format("{0}://{1}.{2}/wasabi/wasabi.asmx", (object)str, (object)subdomain, (object)tld);
+                this.wasabi.Url = string.Format("{0}://{1}.{2}/wasabi/wasabi.asmx", str, subdomain, tld);
                 // The proxy takes the timeout the instance holds now. Constructors that accept a
                 // timeout must set it before calling this.
                 this.wasabi.Timeout = this.WasabiTimeoutMs;
@@ -440,7 +440,7 @@ namespace MeldaRix.Services
         public void Dispose()
         {
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -690,7 +690,7 @@ namespace MeldaRix.Services
                 dictionary.Add("id", id);
                 dictionary.Add("authid", this.LI.AuthenticationID);
                 // The REST reply's value is returned as text.
-                string str = this.CallRestApi("file", "download", (IDictionary<string, string>)dictionary, false).ToString();
+                string str = this.CallRestApi("file", "download", dictionary, false).ToString();
                 this._SetSucessValues();
                 return str;
             }
@@ -868,7 +868,7 @@ namespace MeldaRix.Services
                 string appCode = this.GetToolFromAppCode();
                 if (!string.IsNullOrEmpty(appCode))
                     dictionary.Add("tool", appCode);
-                JsonData data = this.CallRestApi("file", "upload-wasabi-prep", (IDictionary<string, string>)dictionary, false);
+                JsonData data = this.CallRestApi("file", "upload-wasabi-prep", dictionary, false);
                 this._SetSucessValues();
                 return data.ToString();
             }
@@ -946,7 +946,7 @@ namespace MeldaRix.Services
                 }
                 // A false answer from the service is recorded as a DATABASE error, not as an
                 // exception.
-                this._SetErrorValues("DATABASE", "DbLog returned false", (Exception)null);
+                this._SetErrorValues("DATABASE", "DbLog returned false", null);
                 return false;
             }
             catch (SoapException ex)
@@ -969,7 +969,7 @@ namespace MeldaRix.Services
                     this._SetSucessValues();
                     return true;
                 }
-                this._SetErrorValues("DATABASE", "DbLog returned false", (Exception)null);
+                this._SetErrorValues("DATABASE", "DbLog returned false", null);
                 return false;
             }
             catch (SoapException ex)
@@ -1014,7 +1014,7 @@ namespace MeldaRix.Services
                     this._SetSucessValues();
                     return newItemID;
                 }
-                this._SetErrorValues("NON-WASABI", "", (Exception)null);
+                this._SetErrorValues("NON-WASABI", "", null);
                 return "";
             }
             catch (SoapException ex)
@@ -1094,7 +1094,7 @@ namespace MeldaRix.Services
         {
             try
             {
-                List<string> list = new List<string>((IEnumerable<string>)this.wasabi.CheckWipe(applicationCode, applicationAuthString, deviceID));
+                List<string> list = new List<string>(this.wasabi.CheckWipe(applicationCode, applicationAuthString, deviceID));
                 this._SetSucessValues();
                 return list;
             }
@@ -1113,7 +1113,7 @@ namespace MeldaRix.Services
         {
             try
             {
-                List<string> list = new List<string>((IEnumerable<string>)this.wasabi.ReportWipe(applicationCode, applicationAuthString, deviceID, wipedUserIDs.ToArray()));
+                List<string> list = new List<string>(this.wasabi.ReportWipe(applicationCode, applicationAuthString, deviceID, wipedUserIDs.ToArray()));
                 this._SetSucessValues();
                 return list;
             }
@@ -1126,14 +1126,14 @@ namespace MeldaRix.Services
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
             }
             // Returns null on failure, unlike CheckWipe, which returns an empty list.
-            return (List<string>)null;
+            return null;
         }
 
         public List<string> ReportWipe(string applicationCode, string applicationAuthString, string deviceID, List<DeviceUserWipe> wipedUsers)
         {
             try
             {
-                List<string> list = new List<string>((IEnumerable<string>)this.wasabi.ReportWipe(applicationCode, applicationAuthString, deviceID, wipedUsers.ToArray()));
+                List<string> list = new List<string>(this.wasabi.ReportWipe(applicationCode, applicationAuthString, deviceID, wipedUsers.ToArray()));
                 this._SetSucessValues();
                 return list;
             }
@@ -1145,7 +1145,7 @@ namespace MeldaRix.Services
             {
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
             }
-            return (List<string>)null;
+            return null;
         }
 
         public bool SendErrorLog(string applicationCode, string applicationAuthString, string subject, string body, Dictionary<string, byte[]> attachments)
@@ -1191,7 +1191,7 @@ namespace MeldaRix.Services
             {
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
             }
-            return (OpenFileInformation)null;
+            return null;
         }
 
         public OpenFileInformation MagellanOpenItem2(string itemIDorPath, bool startPrep, string hashOfCachedFile)
@@ -1212,7 +1212,7 @@ namespace MeldaRix.Services
             {
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
             }
-            return (OpenFileInformation)null;
+            return null;
         }
 
         public OpenFileInformation MagellanOpenItem3(string itemIDorPath, bool startPrep, string hashOfCachedFile, out string prepStorageCenterUrl)
@@ -1234,7 +1234,7 @@ namespace MeldaRix.Services
             {
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
             }
-            return (OpenFileInformation)null;
+            return null;
         }
 
         public bool MagellanLogDownload(string downloadLogInfo, bool isComplete, long bytesDownloaded, DateTime startTime, DateTime endTime, string ipAddress, string serverName, string status, string statusDetail)
@@ -1281,7 +1281,7 @@ namespace MeldaRix.Services
             FileInfo localFile = new FileInfo(localFilepath);
             if (!localFile.Exists)
             {
-                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", (Exception)null);
+                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", null);
                 return "ERROR";
             }
             // 8388608 bytes is 8 MiB. Files up to and including that size go in one request,
@@ -1298,7 +1298,7 @@ namespace MeldaRix.Services
             FileInfo localFile = new FileInfo(localFilepath);
             if (!localFile.Exists)
             {
-                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", (Exception)null);
+                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", null);
                 return "ERROR";
             }
             return this._SendFileThreaded(localFile, remoteFilename, parentID, batchID, encParams, isBatch, isBatchLast, overwrite, tool, this.LI.StorageCenterUrl, this.LI.AuthenticationID, this.LI.ApplicationUrl, numberOfThreads, partSize, pauseInMS, statusHandler, returnItemID);
@@ -1315,7 +1315,7 @@ namespace MeldaRix.Services
             FileInfo localFile = new FileInfo(localFilepath);
             if (!localFile.Exists)
             {
-                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", (Exception)null);
+                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", null);
                 return "ERROR";
             }
             // Large anonymous files use the resumable protocol, not streaming, since StreamChunk
@@ -1328,7 +1328,7 @@ namespace MeldaRix.Services
             FileInfo localFile = new FileInfo(localFilepath);
             if (!localFile.Exists)
             {
-                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", (Exception)null);
+                this._SetErrorValues("NOTFOUND", "File " + localFilepath + " not found", null);
                 return "ERROR";
             }
             // Always resumable, whatever the file size.
@@ -1360,7 +1360,7 @@ namespace MeldaRix.Services
                 string str1 = this.PrepStreaming(remoteFilename, SCUrl, appUrl, authID, tool, parentID, encParams, file.Length, overwrite, true, batchID, isBatch, isBatchLast, out uploadURL);
                 if (str1.ToUpper().StartsWith("ERROR"))
                 {
-                    this._SetErrorValues("nouploadid", "Error getting upload ID (upload-streaming-1): " + str1, (Exception)null);
+                    this._SetErrorValues("nouploadid", "Error getting upload ID (upload-streaming-1): " + str1, null);
                     return "ERROR";
                 }
                 byte[] destination = new byte[8388608];
@@ -1377,15 +1377,15 @@ namespace MeldaRix.Services
                     // a 20 MiB file goes out as 8, 8 and then 4 MiB, with the buffer shrunk to 4
                     // MiB so no stale bytes are posted or hashed. A file of exactly 16 MiB marks
                     // its second 8 MiB chunk as final through the equality branch.
-                    if (length < (long)destination.Length)
+                    if (length < destination.Length)
                     {
                         destination = new byte[(int)length];
                         flag = true;
                     }
-                    else if (length == (long)destination.Length)
+                    else if (length == destination.Length)
                         flag = true;
                     len = inputStream.Read(destination, 0, destination.Length);
-                    length -= (long)len;
+                    length -= len;
                     if (len > 0)
                     {
                         // The chunk is folded into the running file hash before it is sent. That
@@ -1402,7 +1402,7 @@ namespace MeldaRix.Services
                             {
                                 try
                                 {
-                                    str2 = this.StreamChunk(uploadURL, destination, flag, (string)null, statusHandler1);
+                                    str2 = this.StreamChunk(uploadURL, destination, flag, null, statusHandler1);
                                 }
                                 catch
                                 {
@@ -1412,7 +1412,7 @@ namespace MeldaRix.Services
                             if (str2 != "true")
                             {
                                 // num counts chunks from zero and is used only for this message.
-                                this._SetErrorValues("chunkfailed", "Chunk " + num.ToString() + " of " + file.Name + " failed after 3 retries", (Exception)null);
+                                this._SetErrorValues("chunkfailed", "Chunk " + num.ToString() + " of " + file.Name + " failed after 3 retries", null);
                                 return "ERROR";
                             }
                         }
@@ -1442,7 +1442,7 @@ namespace MeldaRix.Services
                             while (num1 > 0 && (str2.ToUpper().StartsWith("ERROR") || str2.ToUpper().StartsWith("REJECTED")));
                             if (str2.ToUpper().StartsWith("ERROR") || str2.ToUpper().StartsWith("REJECTED"))
                             {
-                                this._SetErrorValues("uploadfailure", "streaming-2 final failed with: " + str2, (Exception)null);
+                                this._SetErrorValues("uploadfailure", "streaming-2 final failed with: " + str2, null);
                                 // The server's reply is returned as is so callers can show the
                                 // rejection text.
                                 return str2;
@@ -1453,7 +1453,7 @@ namespace MeldaRix.Services
                     }
                     ++num;
                 }
-                this._SetErrorValues("uploadfailure", "Fatal upload failure", (Exception)null);
+                this._SetErrorValues("uploadfailure", "Fatal upload failure", null);
                 return "ERROR";
             }
             finally
@@ -1474,7 +1474,7 @@ namespace MeldaRix.Services
         /// </summary>
         private string _SendFile(FileInfo file, string remoteFilename, string parentID, string batchID, string encParams, bool isBatch, bool isBatchLast, bool overwrite, string tool, string SCUrl, string authID, string appUrl, StatusHandler statusHandler)
         {
-            FileStream fileStream = (FileStream)null;
+            FileStream fileStream = null;
             long Length = 0;
             try
             {
@@ -1485,7 +1485,7 @@ namespace MeldaRix.Services
             }
             catch
             {
-                this._SetErrorValues("fileaccess", "Error opening file for upload", (Exception)null);
+                this._SetErrorValues("fileaccess", "Error opening file for upload", null);
                 return "ERROR - opening file";
             }
             finally
@@ -1502,7 +1502,7 @@ namespace MeldaRix.Services
             string uploadID = this.GetUploadID(remoteFilename, batchID, fileHash, Length, overwrite, tool, parentID, isBatch, isBatchLast, useServerUrlComposition, authID, SCUrl, appUrl, encParams, out string uploadUrl, out string finishUrl);
             if (uploadID.ToUpper().StartsWith("ERROR"))
             {
-                this._SetErrorValues("nouploadid", "Error getting upload ID (upload-resumable-1): " + uploadID, (Exception)null);
+                this._SetErrorValues("nouploadid", "Error getting upload ID (upload-resumable-1): " + uploadID, null);
                 return "ERROR";
             }
             // 3145728 bytes is 3 MiB. Example: a 7 MiB file is sent as index 0 (3 MiB), index 1 (3
@@ -1528,10 +1528,10 @@ namespace MeldaRix.Services
                 {
                     // The buffer is shrunk for the last chunk because PostChunk posts and hashes
                     // the whole array, not just the bytes read.
-                    if (val1 < (long)buffer.Length)
+                    if (val1 < buffer.Length)
                         buffer = new byte[(int)val1];
                     len = fileStream.Read(buffer, 0, buffer.Length);
-                    val1 -= (long)len;
+                    val1 -= len;
                     if (len > 0)
                     {
                         int num1 = 4;
@@ -1550,7 +1550,7 @@ namespace MeldaRix.Services
                         }
                         if (str != "true")
                         {
-                            this._SetErrorValues("chunkfailed", "Chunk " + index.ToString() + " of " + file.Name + " failed after 3 retries", (Exception)null);
+                            this._SetErrorValues("chunkfailed", "Chunk " + index.ToString() + " of " + file.Name + " failed after 3 retries", null);
                             return "ERROR";
                         }
                         // Progress is reported as bytes sent so far against the file length, after
@@ -1568,7 +1568,7 @@ namespace MeldaRix.Services
             // compared case-insensitively, marks failure.
             string str1 = WasabiWrapper.Get(finishUrl);
             if (str1.ToUpper().StartsWith("ERROR"))
-                this._SetErrorValues("uploadfailure", "resumable-3 failed with: " + str1, (Exception)null);
+                this._SetErrorValues("uploadfailure", "resumable-3 failed with: " + str1, null);
             else
                 this._SetSucessValues();
             return str1;
@@ -1600,7 +1600,7 @@ namespace MeldaRix.Services
                     dictionary.Add("isbatch", isBatch.ToString().ToLower());
                     dictionary.Add("isbatchlast", isBatchLast.ToString().ToLower());
                     dictionary.Add("pid", parentID);
-                    JsonData data = this.CallRestApi("file", "upload-resumable", (IDictionary<string, string>)dictionary, false);
+                    JsonData data = this.CallRestApi("file", "upload-resumable", dictionary, false);
                     // A reply without any of these members throws, and the exception text is
                     // returned in the ID prefixed with "ERROR:". That is how the caller detects
                     // the failure.
@@ -1631,7 +1631,7 @@ namespace MeldaRix.Services
         /// </summary>
         private string PostChunk(byte[] buf, string uploadID, int index, string uploadUrl)
         {
-            return WasabiWrapper.Send(uploadUrl + "&index=" + index.ToString() + "&hash=" + MD5.GetString(buf), "application/octet-stream", buf, (WasabiWrapper.StatusHolder)null);
+            return WasabiWrapper.Send(uploadUrl + "&index=" + index.ToString() + "&hash=" + MD5.GetString(buf), "application/octet-stream", buf, null);
         }
 
         /// <summary>
@@ -1660,7 +1660,7 @@ namespace MeldaRix.Services
                 dictionary.Add("resume", supportResume.ToString());
                 dictionary.Add("batchid", batchId);
                 dictionary.Add("raw", "true");
-                JsonData data = this.CallRestApi("file", "upload-stream", (IDictionary<string, string>)dictionary, false);
+                JsonData data = this.CallRestApi("file", "upload-stream", dictionary, false);
                 str = data["prepUrl"].ToString();
                 uploadURL = data["url"].ToString();
             }
@@ -1737,7 +1737,7 @@ namespace MeldaRix.Services
                     }
                     catch (UploadIdException ex)
                     {
-                        this._SetErrorValues("nouploadid", "Error getting upload ID (upload-threaded-1): " + ex.Message, (Exception)ex);
+                        this._SetErrorValues("nouploadid", "Error getting upload ID (upload-threaded-1): " + ex.Message, ex);
                         return "ERROR";
                     }
                     catch (Exception ex)
@@ -1752,7 +1752,7 @@ namespace MeldaRix.Services
                         this._SetSucessValues();
                         return s;
                     }
-                    this._SetErrorValues("uploadfailure", "threaded-3 failed with: " + s, (Exception)null);
+                    this._SetErrorValues("uploadfailure", "threaded-3 failed with: " + s, null);
                     return s;
                 }
             }
@@ -1796,17 +1796,17 @@ namespace MeldaRix.Services
             // rather than retried.
             if (num1 != (int)file.Length)
             {
-                this._SetErrorValues("READFAILED", "Error reading local file " + file.FullName, (Exception)null);
+                this._SetErrorValues("READFAILED", "Error reading local file " + file.FullName, null);
                 return "ERROR";
             }
             // Progress total is the number of bytes actually read, which equals the file length
             // once the check above has passed.
-            WasabiWrapper.StatusHolder status = new WasabiWrapper.StatusHolder((long)num1, statusHandler);
+            WasabiWrapper.StatusHolder status = new WasabiWrapper.StatusHolder(num1, statusHandler);
             string uriString = "";
             if (!flag)
                 uriString = SCUrl + "upload-singlechunk.aspx?authid=" + authID + "&baseAppURL=" + appUrl + "&raw=1&filehash=" + MD5.GetString(buffer) + "&tool=" + tool + "&batchid=" + batchID + "&filename=" + Uri.EscapeDataString(remoteFilename) + "&filesize=" + file.Length.ToString() + "&isbatchlast=" + isBatchLast.ToString().ToLower() + "&isbatch=" + isBatch.ToString().ToLower() + "&sessionid=" + authID + "&uploadtool=" + tool + "&pid=" + parentID + "&overwrite=" + overwrite.ToString().ToLower() + "&encparams=" + encParams;
             else
-                uriString = this.CallRestApi("file", "upload", (IDictionary<string, string>)new Dictionary<string, string>()
+                uriString = this.CallRestApi("file", "upload", new Dictionary<string, string>()
         {
           {
             "authid",
@@ -1860,7 +1860,7 @@ namespace MeldaRix.Services
             // No retry on this path: the reply of the single POST is the result.
             string str = WasabiWrapper.Send(uriString, "application/octet-stream", buffer, status);
             if (str.ToUpper().StartsWith("ERROR"))
-                this._SetErrorValues("uploadfailure", "singlechunk failed with: " + str, (Exception)null);
+                this._SetErrorValues("uploadfailure", "singlechunk failed with: " + str, null);
             else
                 this._SetSucessValues();
             return str;
@@ -1880,7 +1880,7 @@ namespace MeldaRix.Services
         /// </summary>
         private JsonData CallRestApi(string page, string operation, IDictionary<string, string> parameters, bool anon = false)
         {
-            string str = string.Format("https://{0}.{1}/rest/{2}.aspx/?op={3}&fmt=json", (object)this.mySubdomain, (object)this.myTLD, (object)page, (object)operation);
+            string str = string.Format("https://{0}.{1}/rest/{2}.aspx/?op={3}&fmt=json", this.mySubdomain, this.myTLD, page, operation);
             // authid is added from the login only if the call is not anonymous, the caller did not
             // pass one and a login exists. So GetAnonymous instances, whose LI is null, can still
             // call this.
@@ -1888,7 +1888,7 @@ namespace MeldaRix.Services
                 parameters.Add("authid", this.LI.AuthenticationID);
             // The keys are copied into a new list first because the loop removes entries from the
             // dictionary it would otherwise be iterating.
-            foreach (string paramName in new List<string>((IEnumerable<string>)parameters.Keys))
+            foreach (string paramName in new List<string>(parameters.Keys))
             {
                 if (!WasabiWrapper.IsHeaderParameter(paramName))
                 {
@@ -1901,7 +1901,7 @@ namespace MeldaRix.Services
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(str);
             // Only names listed in HeaderParameters reach this loop, so credentials travel as
             // URL-encoded HTTP headers instead of in the URL.
-            foreach (KeyValuePair<string, string> keyValuePair in (IEnumerable<KeyValuePair<string, string>>)parameters)
+            foreach (KeyValuePair<string, string> keyValuePair in parameters)
                 httpWebRequest.Headers[keyValuePair.Key] = HttpUtility.UrlEncode(keyValuePair.Value);
             using (WebResponse response = httpWebRequest.GetResponse())
             {
@@ -1922,7 +1922,7 @@ namespace MeldaRix.Services
             try
             {
                 // username is a header parameter, so it is sent as a header, not in the URL.
-                JsonData jsonData = this.CallRestApi("anon", "requiresubdomain", (IDictionary<string, string>)new Dictionary<string, string>()
+                JsonData jsonData = this.CallRestApi("anon", "requiresubdomain", new Dictionary<string, string>()
         {
           {
             "username",
@@ -1944,7 +1944,7 @@ namespace MeldaRix.Services
         {
             try
             {
-                JsonData jsonData = this.CallRestApi("anon", "getssoinfo", (IDictionary<string, string>)new Dictionary<string, string>()
+                JsonData jsonData = this.CallRestApi("anon", "getssoinfo", new Dictionary<string, string>()
         {
           {
             "subdomain",
@@ -1952,7 +1952,7 @@ namespace MeldaRix.Services
           }
         }, false);
                 List<SSOInfo> ssoInfoList = new List<SSOInfo>();
-                foreach (object obj in (IEnumerable)jsonData)
+                foreach (object obj in jsonData)
                 {
                     JsonData jsonData1 = obj as JsonData;
                     // Elements that are not JSON objects are skipped.
@@ -1960,12 +1960,12 @@ namespace MeldaRix.Services
                         ssoInfoList.Add(new SSOInfo(jsonData1["key"].ToString(), jsonData1["value"].ToString()));
                 }
                 this._SetSucessValues();
-                return (IList<SSOInfo>)ssoInfoList;
+                return ssoInfoList;
             }
             catch (Exception ex)
             {
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
-                return (IList<SSOInfo>)new List<SSOInfo>();
+                return new List<SSOInfo>();
             }
         }
 
@@ -1973,7 +1973,7 @@ namespace MeldaRix.Services
         {
             try
             {
-                JsonData jsonData = this.CallRestApi("anon", "getsubdomainbyuser", (IDictionary<string, string>)new Dictionary<string, string>()
+                JsonData jsonData = this.CallRestApi("anon", "getsubdomainbyuser", new Dictionary<string, string>()
         {
           {
             "username",
@@ -1993,7 +1993,7 @@ namespace MeldaRix.Services
           }
         }, true);
                 List<AccountInfo> accountInfoList = new List<AccountInfo>();
-                foreach (object obj in (IEnumerable)jsonData)
+                foreach (object obj in jsonData)
                 {
                     JsonData jsonData1 = obj as JsonData;
                     if (jsonData1 != null)
@@ -2007,12 +2007,12 @@ namespace MeldaRix.Services
                         });
                 }
                 this._SetSucessValues();
-                return (IList<AccountInfo>)accountInfoList;
+                return accountInfoList;
             }
             catch (Exception ex)
             {
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
-                return (IList<AccountInfo>)new List<AccountInfo>();
+                return new List<AccountInfo>();
             }
         }
 
@@ -2035,21 +2035,21 @@ namespace MeldaRix.Services
                 Dictionary<string, string> parameters = dictionary;
                 if (foldersOnly)
                     parameters.Add("type", "folder");
-                JsonData jsonData = this.CallRestApi("folder", "list", (IDictionary<string, string>)parameters, false);
+                JsonData jsonData = this.CallRestApi("folder", "list", parameters, false);
                 List<DirectoryEntry3> directoryEntry3List = new List<DirectoryEntry3>();
-                foreach (object obj in (IEnumerable)jsonData)
+                foreach (object obj in jsonData)
                 {
                     JsonData json = obj as JsonData;
                     DirectoryEntry3 directoryEntry3 = new DirectoryEntry3(json);
                     directoryEntry3List.Add(directoryEntry3);
                 }
                 this._SetSucessValues();
-                return (IList<DirectoryEntry3>)directoryEntry3List;
+                return directoryEntry3List;
             }
             catch (Exception ex)
             {
                 this._SetErrorValues("NON-WASABI", ex.ToString(), ex);
-                return (IList<DirectoryEntry3>)new List<DirectoryEntry3>();
+                return new List<DirectoryEntry3>();
             }
         }
 
@@ -2062,7 +2062,7 @@ namespace MeldaRix.Services
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
             httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
             httpWebRequest.Timeout = WasabiWrapper.HttpTimeoutMs;
-            using (WebResponse response = (WebResponse)httpWebRequest.GetResponse())
+            using (WebResponse response = httpWebRequest.GetResponse())
             {
                 using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
                     return streamReader.ReadToEnd();
@@ -2082,7 +2082,7 @@ namespace MeldaRix.Services
             httpWebRequest.ContentType = contenttype;
             // ContentLength is set up front, so exactly postBytes.Length bytes must be written
             // before GetResponse.
-            httpWebRequest.ContentLength = (long)postBytes.Length;
+            httpWebRequest.ContentLength = postBytes.Length;
             httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
             using (Stream requestStream = httpWebRequest.GetRequestStream())
             {
@@ -2101,7 +2101,7 @@ namespace MeldaRix.Services
                 }
                 while (length > 0);
             }
-            using (WebResponse response = (WebResponse)httpWebRequest.GetResponse())
+            using (WebResponse response = httpWebRequest.GetResponse())
             {
                 using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
                     return streamReader.ReadToEnd();
@@ -2149,7 +2149,7 @@ namespace MeldaRix.Services
         /// </summary>
         private string GetToolFromAppCode()
         {
-            string str = (string)null;
+            string str = null;
             if (!string.IsNullOrEmpty(this.myAppCode))
             {
                 str = this.myAppCode;
@@ -2198,7 +2198,7 @@ namespace MeldaRix.Services
                 code = "NON-WASABI";
                 message = sex.ToString();
             }
-            this._SetErrorValues(code, message, (Exception)sex);
+            this._SetErrorValues(code, message, sex);
         }
 
         /// <summary>
@@ -2209,7 +2209,7 @@ namespace MeldaRix.Services
             this.Success = true;
             this.ErrorCode = "";
             this.ErrorMessage = "";
-            this.InnerException = (Exception)null;
+            this.InnerException = null;
         }
 
         private void _SetErrorValues(string code, string message, Exception exception)
