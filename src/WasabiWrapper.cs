@@ -210,15 +210,15 @@ namespace MeldaRix.Services
         {
             try
             {
-                string str = "https";
+                string scheme = "https";
                 if (tld.EndsWith(".local"))
-                    str = "http";
+                    scheme = "http";
                 this.wasabi = new WrappedWasabiWS();
                 // The cookie container keeps the server's session cookies across calls on this
                 // proxy.
                 this.wasabi.CookieContainer = new CookieContainer();
                 this.wasabi.Credentials = CredentialCache.DefaultCredentials;
-                this.wasabi.Url = string.Format("{0}://{1}.{2}/wasabi/wasabi.asmx", str, subdomain, tld);
+                this.wasabi.Url = string.Format("{0}://{1}.{2}/wasabi/wasabi.asmx", scheme, subdomain, tld);
                 // The proxy takes the timeout the instance holds now. Constructors that accept a
                 // timeout must set it before calling this.
                 this.wasabi.Timeout = this.WasabiTimeoutMs;
@@ -464,9 +464,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                string str = this.wasabi.CreateAliasForEmail(this.LI.AuthenticationID, email, shareID);
+                string alias = this.wasabi.CreateAliasForEmail(this.LI.AuthenticationID, email, shareID);
                 this._SetSucessValues();
-                return str;
+                return alias;
             }
             catch (SoapException ex)
             {
@@ -511,9 +511,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                string str = this.wasabi.CreateFolderIfNecessary(this.LI.AuthenticationID, parentIdOrPath, newFolderName);
+                string folderID = this.wasabi.CreateFolderIfNecessary(this.LI.AuthenticationID, parentIdOrPath, newFolderName);
                 this._SetSucessValues();
-                return str;
+                return folderID;
             }
             catch (SoapException ex)
             {
@@ -530,9 +530,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                bool flag = this.wasabi.DeleteFile(this.LI.AuthenticationID, itemIDOrPath);
+                bool deleted = this.wasabi.DeleteFile(this.LI.AuthenticationID, itemIDOrPath);
                 this._SetSucessValues();
-                return flag;
+                return deleted;
             }
             catch (SoapException ex)
             {
@@ -549,9 +549,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                bool flag = this.wasabi.DeleteFolder(this.LI.AuthenticationID, sfIDorPath, failIfFolderNotEmpty);
+                bool deleted = this.wasabi.DeleteFolder(this.LI.AuthenticationID, sfIDorPath, failIfFolderNotEmpty);
                 this._SetSucessValues();
-                return flag;
+                return deleted;
             }
             catch (SoapException ex)
             {
@@ -625,9 +625,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                string[] strArray = this.wasabi.GetDownloadTokensMultipleFiles(this.LI.AuthenticationID, itemIds);
+                string[] tokens = this.wasabi.GetDownloadTokensMultipleFiles(this.LI.AuthenticationID, itemIds);
                 this._SetSucessValues();
-                return strArray;
+                return tokens;
             }
             catch (SoapException ex)
             {
@@ -663,13 +663,13 @@ namespace MeldaRix.Services
         {
             try
             {
-                string token;
-                string str = this.wasabi.GetDownloadUrlSingleFile2(this.LI.AuthenticationID, sfIDorPath, out token);
+                string storageCenterUrl;
+                string url = this.wasabi.GetDownloadUrlSingleFile2(this.LI.AuthenticationID, sfIDorPath, out storageCenterUrl);
                 // The out value is stored as the storage center URL with exactly one trailing
                 // slash, because the upload URL builders append page names directly to it.
-                this.LI.StorageCenterUrl = token.TrimEnd('/') + "/";
+                this.LI.StorageCenterUrl = storageCenterUrl.TrimEnd('/') + "/";
                 this._SetSucessValues();
-                return str;
+                return url;
             }
             catch (SoapException ex)
             {
@@ -690,9 +690,9 @@ namespace MeldaRix.Services
                 dictionary.Add("id", id);
                 dictionary.Add("authid", this.LI.AuthenticationID);
                 // The REST reply's value is returned as text.
-                string str = this.CallRestApi("file", "download", dictionary, false).ToString();
+                string url = this.CallRestApi("file", "download", dictionary, false).ToString();
                 this._SetSucessValues();
-                return str;
+                return url;
             }
             catch (Exception ex)
             {
@@ -819,9 +819,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                string centerUrlAndAuthId = this.wasabi.GetStorageCenterUrlAndAuthID(out authID);
+                string storageCenterUrl = this.wasabi.GetStorageCenterUrlAndAuthID(out authID);
                 this._SetSucessValues();
-                return centerUrlAndAuthId;
+                return storageCenterUrl;
             }
             catch (SoapException ex)
             {
@@ -846,11 +846,8 @@ namespace MeldaRix.Services
         /// </summary>
         public string GetUploadEncParams(string parentIDorPath, DateTime expirationDate)
         {
-            TimeSpan timeSpan = expirationDate.Subtract(DateTime.Now);
-            int expirationDays = timeSpan.Days;
-            DateTime maxValue = DateTime.MaxValue;
-            int num = expirationDate == maxValue ? 1 : 0;
-            return this.GetUploadEncParams(parentIDorPath, expirationDays, false, num != 0);
+            int expirationDays = expirationDate.Subtract(DateTime.Now).Days;
+            return this.GetUploadEncParams(parentIDorPath, expirationDays, false, expirationDate == DateTime.MaxValue);
         }
 
         public string GetUploadEncParams(string parentIDorPath, int expirationDays, bool useFolderDefault = true, bool neverExpire = false)
@@ -865,9 +862,9 @@ namespace MeldaRix.Services
                 if (!useFolderDefault)
                     dictionary.Add("expirationDays", (neverExpire ? -1 : expirationDays).ToString());
                 // The tool name is sent only when an application code is known.
-                string appCode = this.GetToolFromAppCode();
-                if (!string.IsNullOrEmpty(appCode))
-                    dictionary.Add("tool", appCode);
+                string tool = this.GetToolFromAppCode();
+                if (!string.IsNullOrEmpty(tool))
+                    dictionary.Add("tool", tool);
                 JsonData data = this.CallRestApi("file", "upload-wasabi-prep", dictionary, false);
                 this._SetSucessValues();
                 return data.ToString();
@@ -883,9 +880,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                string uploadEncParamsAnon = this.wasabi.GetUploadEncParamsAnon(parentIDorPath, out authID);
+                string encParams = this.wasabi.GetUploadEncParamsAnon(parentIDorPath, out authID);
                 this._SetSucessValues();
-                return uploadEncParamsAnon;
+                return encParams;
             }
             catch (SoapException ex)
             {
@@ -920,9 +917,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                string str = this.wasabi.CreateNewShareID(this.LI.AuthenticationID, type, title, requireLogin, requireUserInfo, parentID, expirationDate, maxDownloads, notify);
+                string shareID = this.wasabi.CreateNewShareID(this.LI.AuthenticationID, type, title, requireLogin, requireUserInfo, parentID, expirationDate, maxDownloads, notify);
                 this._SetSucessValues();
-                return str;
+                return shareID;
             }
             catch (SoapException ex)
             {
@@ -987,9 +984,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                bool flag = this.wasabi.RenameFile(this.LI.AuthenticationID, itemIdOrPath, newFilename);
+                bool renamed = this.wasabi.RenameFile(this.LI.AuthenticationID, itemIdOrPath, newFilename);
                 this._SetSucessValues();
-                return flag;
+                return renamed;
             }
             catch (SoapException ex)
             {
@@ -1032,9 +1029,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                bool flag = this.wasabi.MoveFile(this.LI.AuthenticationID, itemIdOrPath, newParentIdOrPath);
+                bool moved = this.wasabi.MoveFile(this.LI.AuthenticationID, itemIdOrPath, newParentIdOrPath);
                 this._SetSucessValues();
-                return flag;
+                return moved;
             }
             catch (SoapException ex)
             {
@@ -1051,9 +1048,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                bool flag = this.wasabi.MoveFile(this.LI.AuthenticationID, itemIdOrPath, newParentIdOrPath, newFilename);
+                bool moved = this.wasabi.MoveFile(this.LI.AuthenticationID, itemIdOrPath, newParentIdOrPath, newFilename);
                 this._SetSucessValues();
-                return flag;
+                return moved;
             }
             catch (SoapException ex)
             {
@@ -1075,9 +1072,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                string str = this.wasabi.RegisterDeviceUserWithType(this.LI.AuthenticationID, deviceName, deviceType, deviceID);
+                string deviceUserID = this.wasabi.RegisterDeviceUserWithType(this.LI.AuthenticationID, deviceName, deviceType, deviceID);
                 this._SetSucessValues();
-                return str;
+                return deviceUserID;
             }
             catch (SoapException ex)
             {
@@ -1159,9 +1156,9 @@ namespace MeldaRix.Services
                         Name = keyValuePair.Key,
                         Data = keyValuePair.Value
                     });
-                bool flag = this.wasabi.SendErrorLog(applicationCode, applicationAuthString, subject, body, list.ToArray());
+                bool sent = this.wasabi.SendErrorLog(applicationCode, applicationAuthString, subject, body, list.ToArray());
                 this._SetSucessValues();
-                return flag;
+                return sent;
             }
             catch (SoapException ex)
             {
@@ -1178,10 +1175,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                MeldaRix.Services.WasabiWS.OpenFileInformation openFileInformation = this.wasabi.MagellanOpenItem(this.LI.AuthenticationID, itemIDorPath, startPrep);
-                OpenFileInformation openFileInformation1 = new OpenFileInformation(openFileInformation);
+                OpenFileInformation openFileInformation = new OpenFileInformation(this.wasabi.MagellanOpenItem(this.LI.AuthenticationID, itemIDorPath, startPrep));
                 this._SetSucessValues();
-                return openFileInformation1;
+                return openFileInformation;
             }
             catch (SoapException ex)
             {
@@ -1199,10 +1195,10 @@ namespace MeldaRix.Services
             try
             {
                 int prepStatus;
-                MeldaRix.Services.WasabiWS.OpenFileInformation openFileInformation = this.wasabi.MagellanOpenItem2(this.LI.AuthenticationID, itemIDorPath, startPrep, hashOfCachedFile, out prepStatus);
-                OpenFileInformation openFileInformation1 = new OpenFileInformation(openFileInformation, prepStatus);
+                WasabiWS.OpenFileInformation reply = this.wasabi.MagellanOpenItem2(this.LI.AuthenticationID, itemIDorPath, startPrep, hashOfCachedFile, out prepStatus);
+                OpenFileInformation openFileInformation = new OpenFileInformation(reply, prepStatus);
                 this._SetSucessValues();
-                return openFileInformation1;
+                return openFileInformation;
             }
             catch (SoapException ex)
             {
@@ -1221,10 +1217,10 @@ namespace MeldaRix.Services
             try
             {
                 int prepStatus;
-                MeldaRix.Services.WasabiWS.OpenFileInformation openFileInformation = this.wasabi.MagellanOpenItem3(this.LI.AuthenticationID, itemIDorPath, startPrep, hashOfCachedFile, out prepStatus, out prepStorageCenterUrl);
-                OpenFileInformation openFileInformation1 = new OpenFileInformation(openFileInformation, prepStatus);
+                WasabiWS.OpenFileInformation reply = this.wasabi.MagellanOpenItem3(this.LI.AuthenticationID, itemIDorPath, startPrep, hashOfCachedFile, out prepStatus, out prepStorageCenterUrl);
+                OpenFileInformation openFileInformation = new OpenFileInformation(reply, prepStatus);
                 this._SetSucessValues();
-                return openFileInformation1;
+                return openFileInformation;
             }
             catch (SoapException ex)
             {
@@ -1261,9 +1257,9 @@ namespace MeldaRix.Services
         {
             try
             {
-                bool flag = this.wasabi.AppReport(this.LI.AuthenticationID, this.myAppCode, version);
+                bool reported = this.wasabi.AppReport(this.LI.AuthenticationID, this.myAppCode, version);
                 this._SetSucessValues();
-                return flag;
+                return reported;
             }
             catch (SoapException ex)
             {
@@ -1309,7 +1305,7 @@ namespace MeldaRix.Services
             string authID;
             // The anonymous storage center URL and auth ID are fetched before the file check, and
             // are used instead of the login values. A failed fetch ends the upload with its error.
-            string centerUrlAndAuthId = this.GetStorageCenterUrlAndAuthID(out authID);
+            string storageCenterUrl = this.GetStorageCenterUrlAndAuthID(out authID);
             if (!this.Success)
                 return "ERROR";
             FileInfo localFile = new FileInfo(localFilepath);
@@ -1320,7 +1316,7 @@ namespace MeldaRix.Services
             }
             // Large anonymous files use the resumable protocol, not streaming, since StreamChunk
             // needs a login.
-            return localFile.Length <= 8388608L ? this._SendFileSingleChunk(localFile, remoteFilename, parentID, batchID, encParams, isBatch, isBatchLast, overwrite, tool, centerUrlAndAuthId, authID, appUrl, statusHandler) : this._SendFile(localFile, remoteFilename, parentID, batchID, encParams, isBatch, isBatchLast, overwrite, tool, centerUrlAndAuthId, authID, appUrl, statusHandler);
+            return localFile.Length <= 8388608L ? this._SendFileSingleChunk(localFile, remoteFilename, parentID, batchID, encParams, isBatch, isBatchLast, overwrite, tool, storageCenterUrl, authID, appUrl, statusHandler) : this._SendFile(localFile, remoteFilename, parentID, batchID, encParams, isBatch, isBatchLast, overwrite, tool, storageCenterUrl, authID, appUrl, statusHandler);
         }
 
         public string SendFileJava(string localFilepath, string remoteFilename, string parentID, string batchID, string encParams, bool isBatch, bool isBatchLast, bool overwrite, string tool, StatusHandler statusHandler)
@@ -1357,74 +1353,75 @@ namespace MeldaRix.Services
                 string uploadURL;
                 // The prep step yields the upload ID and fills uploadURL, which every chunk below
                 // is posted to. Resume support is always requested.
-                string str1 = this.PrepStreaming(remoteFilename, SCUrl, appUrl, authID, tool, parentID, encParams, file.Length, overwrite, true, batchID, isBatch, isBatchLast, out uploadURL);
-                if (str1.ToUpper().StartsWith("ERROR"))
+                string uploadID = this.PrepStreaming(remoteFilename, SCUrl, appUrl, authID, tool, parentID, encParams, file.Length, overwrite, true, batchID, isBatch, isBatchLast, out uploadURL);
+                if (uploadID.ToUpper().StartsWith("ERROR"))
                 {
-                    this._SetErrorValues("nouploadid", "Error getting upload ID (upload-streaming-1): " + str1, null);
+                    this._SetErrorValues("nouploadid", "Error getting upload ID (upload-streaming-1): " + uploadID, null);
                     return "ERROR";
                 }
-                byte[] destination = new byte[8388608];
-                long length = inputStream.Length;
+                byte[] buffer = new byte[8388608];
+                long bytesLeft = inputStream.Length;
                 int len = 0;
                 MD5Managed md5Managed = new MD5Managed();
                 md5Managed.Initialize();
-                bool flag = false;
-                WasabiWrapper.StatusHolder statusHandler1 = new WasabiWrapper.StatusHolder(length, statusHandler);
-                int num = 0;
-                while (length > 0L)
+                bool isLastChunk = false;
+                WasabiWrapper.StatusHolder status = new WasabiWrapper.StatusHolder(bytesLeft, statusHandler);
+                int chunkIndex = 0;
+                while (bytesLeft > 0L)
                 {
                     // The last chunk is found before reading, from the bytes still left. Example:
                     // a 20 MiB file goes out as 8, 8 and then 4 MiB, with the buffer shrunk to 4
                     // MiB so no stale bytes are posted or hashed. A file of exactly 16 MiB marks
                     // its second 8 MiB chunk as final through the equality branch.
-                    if (length < destination.Length)
+                    if (bytesLeft < buffer.Length)
                     {
-                        destination = new byte[(int)length];
-                        flag = true;
+                        buffer = new byte[(int)bytesLeft];
+                        isLastChunk = true;
                     }
-                    else if (length == destination.Length)
-                        flag = true;
-                    len = inputStream.Read(destination, 0, destination.Length);
-                    length -= len;
+                    else if (bytesLeft == buffer.Length)
+                        isLastChunk = true;
+                    len = inputStream.Read(buffer, 0, buffer.Length);
+                    bytesLeft -= len;
                     if (len > 0)
                     {
                         // The chunk is folded into the running file hash before it is sent. That
                         // way the final hash also covers the final chunk.
-                        md5Managed.HashCore(destination, 0, len);
-                        if (!flag)
+                        md5Managed.HashCore(buffer, 0, len);
+                        if (!isLastChunk)
                         {
                             // Up to four attempts, one plus three retries as the error text says.
                             // Exceptions from a try are swallowed and only count as a failed
                             // attempt.
-                            int num1 = 4;
-                            string str2 = "";
-                            while (num1 > 0 && str2 != "true")
+                            int attempts = 4;
+                            string reply = "";
+                            while (attempts > 0 && reply != "true")
                             {
                                 try
                                 {
-                                    str2 = this.StreamChunk(uploadURL, destination, flag, null, statusHandler1);
+                                    reply = this.StreamChunk(uploadURL, buffer, isLastChunk, null, status);
                                 }
                                 catch
                                 {
                                 }
-                                --num1;
+                                --attempts;
                             }
-                            if (str2 != "true")
+                            if (reply != "true")
                             {
-                                // num counts chunks from zero and is used only for this message.
-                                this._SetErrorValues("chunkfailed", "Chunk " + num.ToString() + " of " + file.Name + " failed after 3 retries", null);
+                                // chunkIndex counts chunks from zero and is used only for this
+                                // message.
+                                this._SetErrorValues("chunkfailed", "Chunk " + chunkIndex.ToString() + " of " + file.Name + " failed after 3 retries", null);
                                 return "ERROR";
                             }
                         }
                         else
                         {
-                            int num1 = 4;
+                            int attempts = 4;
                             // Starts as ERROR, so attempts that all throw end as a failure.
-                            string str2 = "ERROR";
+                            string reply = "ERROR";
                             // HashFinal is called once, only for the last chunk, after all bytes
                             // have been hashed. The hash is computed before the retry loop so
                             // every attempt sends the same value.
-                            string str3 = MD5.BytesToHex(md5Managed.HashFinal());
+                            string fileHash = MD5.BytesToHex(md5Managed.HashFinal());
                             // The final chunk is retried while the reply starts with ERROR or
                             // REJECTED, compared case-insensitively. Any other reply, not just
                             // "true", counts as success.
@@ -1432,26 +1429,26 @@ namespace MeldaRix.Services
                             {
                                 try
                                 {
-                                    str2 = this.StreamChunk(uploadURL, destination, true, str3, statusHandler1);
+                                    reply = this.StreamChunk(uploadURL, buffer, true, fileHash, status);
                                 }
                                 catch
                                 {
                                 }
-                                --num1;
+                                --attempts;
                             }
-                            while (num1 > 0 && (str2.ToUpper().StartsWith("ERROR") || str2.ToUpper().StartsWith("REJECTED")));
-                            if (str2.ToUpper().StartsWith("ERROR") || str2.ToUpper().StartsWith("REJECTED"))
+                            while (attempts > 0 && (reply.ToUpper().StartsWith("ERROR") || reply.ToUpper().StartsWith("REJECTED")));
+                            if (reply.ToUpper().StartsWith("ERROR") || reply.ToUpper().StartsWith("REJECTED"))
                             {
-                                this._SetErrorValues("uploadfailure", "streaming-2 final failed with: " + str2, null);
+                                this._SetErrorValues("uploadfailure", "streaming-2 final failed with: " + reply, null);
                                 // The server's reply is returned as is so callers can show the
                                 // rejection text.
-                                return str2;
+                                return reply;
                             }
                             this._SetSucessValues();
-                            return str2;
+                            return reply;
                         }
                     }
-                    ++num;
+                    ++chunkIndex;
                 }
                 this._SetErrorValues("uploadfailure", "Fatal upload failure", null);
                 return "ERROR";
@@ -1475,13 +1472,13 @@ namespace MeldaRix.Services
         private string _SendFile(FileInfo file, string remoteFilename, string parentID, string batchID, string encParams, bool isBatch, bool isBatchLast, bool overwrite, string tool, string SCUrl, string authID, string appUrl, StatusHandler statusHandler)
         {
             FileStream fileStream = null;
-            long Length = 0;
+            long fileLength = 0;
             try
             {
                 // The file is opened here only to learn its length and to fail early if it cannot
                 // be read. It is closed again in the finally block before the hash pass reads it.
                 fileStream = file.OpenRead();
-                Length = fileStream.Length;
+                fileLength = fileStream.Length;
             }
             catch
             {
@@ -1499,7 +1496,7 @@ namespace MeldaRix.Services
             // An encParams starting with "PrivateZone" switches to server-composed URLs. The same
             // test picks the path in every upload method here.
             bool useServerUrlComposition = encParams.StartsWith("PrivateZone");
-            string uploadID = this.GetUploadID(remoteFilename, batchID, fileHash, Length, overwrite, tool, parentID, isBatch, isBatchLast, useServerUrlComposition, authID, SCUrl, appUrl, encParams, out string uploadUrl, out string finishUrl);
+            string uploadID = this.GetUploadID(remoteFilename, batchID, fileHash, fileLength, overwrite, tool, parentID, isBatch, isBatchLast, useServerUrlComposition, authID, SCUrl, appUrl, encParams, out string uploadUrl, out string finishUrl);
             if (uploadID.ToUpper().StartsWith("ERROR"))
             {
                 this._SetErrorValues("nouploadid", "Error getting upload ID (upload-resumable-1): " + uploadID, null);
@@ -1518,37 +1515,37 @@ namespace MeldaRix.Services
                 this._SetErrorValues("fileaccess", "Error opening file for upload", ex);
                 return "ERROR - opening file";
             }
-            long val1;
+            long bytesLeft;
             try
             {
-                val1 = fileStream.Length;
+                bytesLeft = fileStream.Length;
                 if (statusHandler != null)
-                    statusHandler(0L, val1);
-                for (int index = 0; val1 > 0L; index++)
+                    statusHandler(0L, bytesLeft);
+                for (int index = 0; bytesLeft > 0L; index++)
                 {
                     // The buffer is shrunk for the last chunk because PostChunk posts and hashes
                     // the whole array, not just the bytes read.
-                    if (val1 < buffer.Length)
-                        buffer = new byte[(int)val1];
+                    if (bytesLeft < buffer.Length)
+                        buffer = new byte[(int)bytesLeft];
                     len = fileStream.Read(buffer, 0, buffer.Length);
-                    val1 -= len;
+                    bytesLeft -= len;
                     if (len > 0)
                     {
-                        int num1 = 4;
-                        string str;
+                        int attempts = 4;
+                        string reply;
                         // Up to four attempts per chunk. Exceptions from a try are swallowed and
                         // only count as a failed attempt.
-                        for (str = ""; num1 > 0 && str != "true"; --num1)
+                        for (reply = ""; attempts > 0 && reply != "true"; --attempts)
                         {
                             try
                             {
-                                str = this.PostChunk(buffer, uploadID, index, uploadUrl);
+                                reply = this.PostChunk(buffer, uploadID, index, uploadUrl);
                             }
                             catch
                             {
                             }
                         }
-                        if (str != "true")
+                        if (reply != "true")
                         {
                             this._SetErrorValues("chunkfailed", "Chunk " + index.ToString() + " of " + file.Name + " failed after 3 retries", null);
                             return "ERROR";
@@ -1556,7 +1553,7 @@ namespace MeldaRix.Services
                         // Progress is reported as bytes sent so far against the file length, after
                         // each acknowledged chunk.
                         if (statusHandler != null)
-                            statusHandler(file.Length - val1, file.Length);
+                            statusHandler(file.Length - bytesLeft, file.Length);
                     }
                 }
             }
@@ -1566,12 +1563,12 @@ namespace MeldaRix.Services
             }
             // The finish request is a plain GET. Its body is the result, and an ERROR prefix,
             // compared case-insensitively, marks failure.
-            string str1 = WasabiWrapper.Get(finishUrl);
-            if (str1.ToUpper().StartsWith("ERROR"))
-                this._SetErrorValues("uploadfailure", "resumable-3 failed with: " + str1, null);
+            string result = WasabiWrapper.Get(finishUrl);
+            if (result.ToUpper().StartsWith("ERROR"))
+                this._SetErrorValues("uploadfailure", "resumable-3 failed with: " + result, null);
             else
                 this._SetSucessValues();
-            return str1;
+            return result;
         }
 
         /// <summary>
@@ -1641,11 +1638,11 @@ namespace MeldaRix.Services
         /// </summary>
         private string PrepStreaming(string remoteFilename, string SCUrl, string appUrl, string authID, string tool, string parentID, string encParams, long fileLength, bool overwrite, bool supportResume, string batchId, bool isBatch, bool isBatchLast, out string uploadURL)
         {
-            bool flag = encParams.StartsWith("PrivateZone");
-            string str;
-            if (!flag)
+            bool useServerUrlComposition = encParams.StartsWith("PrivateZone");
+            string prepUrl;
+            if (!useServerUrlComposition)
             {
-                str = SCUrl + "upload-streaming-1.aspx?authid=" + authID + "&baseAppURL=" + appUrl + "&filename=" + Uri.EscapeDataString(remoteFilename) + "&tool=" + tool + "&encparams=" + encParams + "&filesize=" + fileLength.ToString();
+                prepUrl = SCUrl + "upload-streaming-1.aspx?authid=" + authID + "&baseAppURL=" + appUrl + "&filename=" + Uri.EscapeDataString(remoteFilename) + "&tool=" + tool + "&encparams=" + encParams + "&filesize=" + fileLength.ToString();
                 uploadURL = "";
             }
             else
@@ -1661,12 +1658,12 @@ namespace MeldaRix.Services
                 dictionary.Add("batchid", batchId);
                 dictionary.Add("raw", "true");
                 JsonData data = this.CallRestApi("file", "upload-stream", dictionary, false);
-                str = data["prepUrl"].ToString();
+                prepUrl = data["prepUrl"].ToString();
                 uploadURL = data["url"].ToString();
             }
             // Any exception from this GET or from the REST call propagates to the caller, because
             // this method catches nothing.
-            string uploadID = WasabiWrapper.Get(str);
+            string uploadID = WasabiWrapper.Get(prepUrl);
             // The chunk URL is composed locally only if the server supplied none, which is always
             // the case off the PrivateZone path.
             if (string.IsNullOrEmpty(uploadURL))
@@ -1681,15 +1678,14 @@ namespace MeldaRix.Services
         /// </summary>
         private string StreamChunk(string uploadURL, byte[] chunk, bool finish, string fileHash, WasabiWrapper.StatusHolder statusHolder)
         {
-            string str = uploadURL + "&hash=" + MD5.GetString(chunk);
+            string url = uploadURL + "&hash=" + MD5.GetString(chunk);
             if (finish)
-                str = str + "&finish=" + finish.ToString().ToLower();
+                url = url + "&finish=" + finish.ToString().ToLower();
             if (!string.IsNullOrEmpty(fileHash))
-                str = str + "&filehash=" + fileHash;
+                url = url + "&filehash=" + fileHash;
             // authid is taken from the current login, not from the caller, so this needs LI to be
             // set.
-            string uriString = str + "&authid=" + this.LI.AuthenticationID;
-            return WasabiWrapper.Send(uriString, "application/octet-stream", chunk, statusHolder);
+            return WasabiWrapper.Send(url + "&authid=" + this.LI.AuthenticationID, "application/octet-stream", chunk, statusHolder);
         }
 
         /// <summary>
@@ -1730,10 +1726,10 @@ namespace MeldaRix.Services
                     {
                         PauseInMS = pauseInMS
                     };
-                    string s;
+                    string reply;
                     try
                     {
-                        s = new ThreadedFileUploader(fileUploadRequest, threadStartPauseOption, false).Execute(returnItemID);
+                        reply = new ThreadedFileUploader(fileUploadRequest, threadStartPauseOption, false).Execute(returnItemID);
                     }
                     catch (UploadIdException ex)
                     {
@@ -1747,13 +1743,13 @@ namespace MeldaRix.Services
                     }
                     // An ERROR or REJECTED prefix, compared case-insensitively, counts as failure,
                     // but the reply text is still returned.
-                    if (!s.ToUpper().StartsWith("ERROR") && !s.ToUpper().StartsWith("REJECTED"))
+                    if (!reply.ToUpper().StartsWith("ERROR") && !reply.ToUpper().StartsWith("REJECTED"))
                     {
                         this._SetSucessValues();
-                        return s;
+                        return reply;
                     }
-                    this._SetErrorValues("uploadfailure", "threaded-3 failed with: " + s, null);
-                    return s;
+                    this._SetErrorValues("uploadfailure", "threaded-3 failed with: " + reply, null);
+                    return reply;
                 }
             }
             catch (Exception ex)
@@ -1769,11 +1765,11 @@ namespace MeldaRix.Services
         /// </summary>
         private string _SendFileSingleChunk(FileInfo file, string remoteFilename, string parentID, string batchID, string encParams, bool isBatch, bool isBatchLast, bool overwrite, string tool, string SCUrl, string authID, string appUrl, StatusHandler statusHandler)
         {
-            bool flag = encParams.StartsWith("PrivateZone");
+            bool useServerUrlComposition = encParams.StartsWith("PrivateZone");
             // The whole file is held in memory so its MD5 can go into the URL before the body is
             // sent.
             byte[] buffer = new byte[(int)file.Length];
-            int num1 = 0;
+            int bytesRead = 0;
             FileStream fileStream;
             try
             {
@@ -1786,7 +1782,7 @@ namespace MeldaRix.Services
             }
             try
             {
-                num1 = fileStream.Read(buffer, 0, buffer.Length);
+                bytesRead = fileStream.Read(buffer, 0, buffer.Length);
             }
             finally
             {
@@ -1794,16 +1790,16 @@ namespace MeldaRix.Services
             }
             // A single Read must return the full length. A short read is treated as an error
             // rather than retried.
-            if (num1 != (int)file.Length)
+            if (bytesRead != (int)file.Length)
             {
                 this._SetErrorValues("READFAILED", "Error reading local file " + file.FullName, null);
                 return "ERROR";
             }
             // Progress total is the number of bytes actually read, which equals the file length
             // once the check above has passed.
-            WasabiWrapper.StatusHolder status = new WasabiWrapper.StatusHolder(num1, statusHandler);
+            WasabiWrapper.StatusHolder status = new WasabiWrapper.StatusHolder(bytesRead, statusHandler);
             string uriString = "";
-            if (!flag)
+            if (!useServerUrlComposition)
                 uriString = SCUrl + "upload-singlechunk.aspx?authid=" + authID + "&baseAppURL=" + appUrl + "&raw=1&filehash=" + MD5.GetString(buffer) + "&tool=" + tool + "&batchid=" + batchID + "&filename=" + Uri.EscapeDataString(remoteFilename) + "&filesize=" + file.Length.ToString() + "&isbatchlast=" + isBatchLast.ToString().ToLower() + "&isbatch=" + isBatch.ToString().ToLower() + "&sessionid=" + authID + "&uploadtool=" + tool + "&pid=" + parentID + "&overwrite=" + overwrite.ToString().ToLower() + "&encparams=" + encParams;
             else
                 uriString = this.CallRestApi("file", "upload", new Dictionary<string, string>()
@@ -1858,12 +1854,12 @@ namespace MeldaRix.Services
           }
         }, false).ToString() + "&filehash=" + MD5.GetString(buffer);
             // No retry on this path: the reply of the single POST is the result.
-            string str = WasabiWrapper.Send(uriString, "application/octet-stream", buffer, status);
-            if (str.ToUpper().StartsWith("ERROR"))
-                this._SetErrorValues("uploadfailure", "singlechunk failed with: " + str, null);
+            string reply = WasabiWrapper.Send(uriString, "application/octet-stream", buffer, status);
+            if (reply.ToUpper().StartsWith("ERROR"))
+                this._SetErrorValues("uploadfailure", "singlechunk failed with: " + reply, null);
             else
                 this._SetSucessValues();
-            return str;
+            return reply;
         }
 
         private static bool IsHeaderParameter(string paramName)
@@ -1880,7 +1876,7 @@ namespace MeldaRix.Services
         /// </summary>
         private JsonData CallRestApi(string page, string operation, IDictionary<string, string> parameters, bool anon = false)
         {
-            string str = string.Format("https://{0}.{1}/rest/{2}.aspx/?op={3}&fmt=json", this.mySubdomain, this.myTLD, page, operation);
+            string url = string.Format("https://{0}.{1}/rest/{2}.aspx/?op={3}&fmt=json", this.mySubdomain, this.myTLD, page, operation);
             // authid is added from the login only if the call is not anonymous, the caller did not
             // pass one and a login exists. So GetAnonymous instances, whose LI is null, can still
             // call this.
@@ -1894,21 +1890,21 @@ namespace MeldaRix.Services
                 {
                     // Example: {id: "root", username: "u"} yields "...&fmt=json&id=root", and only
                     // username is left in the dictionary for the headers below.
-                    str = str + "&" + paramName + "=" + HttpUtility.UrlEncode(parameters[paramName]);
+                    url = url + "&" + paramName + "=" + HttpUtility.UrlEncode(parameters[paramName]);
                     parameters.Remove(paramName);
                 }
             }
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(str);
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
             // Only names listed in HeaderParameters reach this loop, so credentials travel as
             // URL-encoded HTTP headers instead of in the URL.
             foreach (KeyValuePair<string, string> keyValuePair in parameters)
                 httpWebRequest.Headers[keyValuePair.Key] = HttpUtility.UrlEncode(keyValuePair.Value);
             using (WebResponse response = httpWebRequest.GetResponse())
             {
-                string str1 = "";
+                string body = "";
                 using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
-                    str1 = streamReader.ReadToEnd();
-                JsonData jsonData = JsonMapper.ToObject(str1);
+                    body = streamReader.ReadToEnd();
+                JsonData jsonData = JsonMapper.ToObject(body);
                 // The reply must carry a boolean "error" member. A missing member or a non-boolean
                 // value throws here, and callers record that as a NON-WASABI error.
                 if (bool.Parse(jsonData["error"].ToString()))
@@ -1929,9 +1925,9 @@ namespace MeldaRix.Services
             username
           }
         }, false);
-                bool flag = bool.Parse(jsonData["requiresubdomain"].ToString());
+                bool requiresSubdomain = bool.Parse(jsonData["requiresubdomain"].ToString());
                 this._SetSucessValues();
-                return flag;
+                return requiresSubdomain;
             }
             catch (Exception ex)
             {
@@ -1954,10 +1950,10 @@ namespace MeldaRix.Services
                 List<SSOInfo> ssoInfoList = new List<SSOInfo>();
                 foreach (object obj in jsonData)
                 {
-                    JsonData jsonData1 = obj as JsonData;
+                    JsonData entry = obj as JsonData;
                     // Elements that are not JSON objects are skipped.
-                    if (jsonData1 != null)
-                        ssoInfoList.Add(new SSOInfo(jsonData1["key"].ToString(), jsonData1["value"].ToString()));
+                    if (entry != null)
+                        ssoInfoList.Add(new SSOInfo(entry["key"].ToString(), entry["value"].ToString()));
                 }
                 this._SetSucessValues();
                 return ssoInfoList;
@@ -1995,15 +1991,15 @@ namespace MeldaRix.Services
                 List<AccountInfo> accountInfoList = new List<AccountInfo>();
                 foreach (object obj in jsonData)
                 {
-                    JsonData jsonData1 = obj as JsonData;
-                    if (jsonData1 != null)
+                    JsonData entry = obj as JsonData;
+                    if (entry != null)
                         accountInfoList.Add(new AccountInfo()
                         {
-                            AccountID = jsonData1["AccountID"].ToString(),
-                            CompanyName = jsonData1["CompanyName"].ToString(),
-                            Subdomain = jsonData1["Subdomain"].ToString(),
-                            AppControlPlane = jsonData1["AppCP"].ToString(),
-                            APIControlPlane = jsonData1["ApiCP"].ToString()
+                            AccountID = entry["AccountID"].ToString(),
+                            CompanyName = entry["CompanyName"].ToString(),
+                            Subdomain = entry["Subdomain"].ToString(),
+                            AppControlPlane = entry["AppCP"].ToString(),
+                            APIControlPlane = entry["ApiCP"].ToString()
                         });
                 }
                 this._SetSucessValues();
@@ -2030,18 +2026,15 @@ namespace MeldaRix.Services
         {
             try
             {
-                Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                dictionary.Add("id", parentId);
-                Dictionary<string, string> parameters = dictionary;
+                Dictionary<string, string> parameters = new Dictionary<string, string>();
+                parameters.Add("id", parentId);
                 if (foldersOnly)
                     parameters.Add("type", "folder");
                 JsonData jsonData = this.CallRestApi("folder", "list", parameters, false);
                 List<DirectoryEntry3> directoryEntry3List = new List<DirectoryEntry3>();
                 foreach (object obj in jsonData)
                 {
-                    JsonData json = obj as JsonData;
-                    DirectoryEntry3 directoryEntry3 = new DirectoryEntry3(json);
-                    directoryEntry3List.Add(directoryEntry3);
+                    directoryEntry3List.Add(new DirectoryEntry3(obj as JsonData));
                 }
                 this._SetSucessValues();
                 return directoryEntry3List;
@@ -2149,17 +2142,16 @@ namespace MeldaRix.Services
         /// </summary>
         private string GetToolFromAppCode()
         {
-            string str = null;
+            string tool = null;
             if (!string.IsNullOrEmpty(this.myAppCode))
             {
-                str = this.myAppCode;
-                if (str.IndexOf('.') != -1)
+                tool = this.myAppCode;
+                if (tool.IndexOf('.') != -1)
                 {
-                    int length = str.IndexOf('.');
-                    str = str.Substring(0, length);
+                    tool = tool.Substring(0, tool.IndexOf('.'));
                 }
             }
-            return str;
+            return tool;
         }
 
         /// <summary>
@@ -2174,18 +2166,18 @@ namespace MeldaRix.Services
             // Parsing is tried only if at least two separate "***" markers exist.
             if (sex.Message.IndexOf("***") < sex.Message.LastIndexOf("***"))
             {
-                string message1 = sex.Message;
-                int num1 = message1.IndexOf("***");
+                string text = sex.Message;
+                int start = text.IndexOf("***");
                 // The "**" separator is searched after the opening marker's three stars, so the
                 // opening "***" itself is never taken for it.
-                int num2 = message1.IndexOf("**", num1 + 3);
-                int num3 = message1.IndexOf("***", num2 + 2);
+                int separator = text.IndexOf("**", start + 3);
+                int end = text.IndexOf("***", separator + 2);
                 // The separator must sit strictly between the two markers. Otherwise the Substring
                 // lengths would be negative, so the message falls back to unparsed.
-                if (num1 < num2 && num2 < num3)
+                if (start < separator && separator < end)
                 {
-                    code = message1.Substring(num1 + 3, num2 - (num1 + 3));
-                    message = message1.Substring(num2 + 2, num3 - (num2 + 2));
+                    code = text.Substring(start + 3, separator - (start + 3));
+                    message = text.Substring(separator + 2, end - (separator + 2));
                 }
                 else
                 {
