@@ -88,10 +88,10 @@ namespace MeldaRix.Services.FileTransfer
                 var read = 0;
                 while (read < length)
                 {
-                    var num = stream.Read(bytes, read, length - read);
-                    if (num <= 0)
+                    var count = stream.Read(bytes, read, length - read);
+                    if (count <= 0)
                         throw new EndOfStreamException(string.Format("Part {0} ended early.", _index));
-                    read += num;
+                    read += count;
                 }
                 return bytes;
             }

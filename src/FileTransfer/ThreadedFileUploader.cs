@@ -50,8 +50,7 @@ namespace MeldaRix.Services.FileTransfer
 
         public string Execute()
         {
-            var uploadResult = Execute(false);
-            return uploadResult;
+            return Execute(false);
         }
 
         /// <summary>
@@ -218,14 +217,14 @@ namespace MeldaRix.Services.FileTransfer
                     if (count < buffer.Length)
                         buffer = new byte[count];
 
-                    var num = f.Read(buffer, 0, buffer.Length);
+                    var bytesRead = f.Read(buffer, 0, buffer.Length);
 
-                    if (num > 0)
-                        fileHash.HashCore(buffer, 0, num);
+                    if (bytesRead > 0)
+                        fileHash.HashCore(buffer, 0, bytesRead);
                     else
                         break;
 
-                    count -= num;
+                    count -= bytesRead;
                     if (count <= 0) break;
                 }
             }
@@ -234,8 +233,7 @@ namespace MeldaRix.Services.FileTransfer
                 if (f != null) f.Dispose();
             }
 
-            var fHash = MD5.BytesToHex(fileHash.HashFinal()); 
-            return fHash;
+            return MD5.BytesToHex(fileHash.HashFinal());
 
         }
 
@@ -282,7 +280,7 @@ namespace MeldaRix.Services.FileTransfer
                 // Sends skipResumeCheck as lowercase "true" or "false".
                 parameters.Add("startOver", skipResumeCheck.ToString().ToLower());
                 parameters.Add("pid", _uploadRequest.ParentId);
-                parameters.Add("overwrite", _uploadRequest.Overwrite.ToString().ToString());
+                parameters.Add("overwrite", _uploadRequest.Overwrite.ToString());
                 parameters.Add("raw", "1");
                 parameters.Add("respformat", "none");
 
@@ -356,12 +354,12 @@ namespace MeldaRix.Services.FileTransfer
             try
             {
                 // open the content stream
-                var j = response.GetResponseStream();
-                if (j == null)
+                var stream = response.GetResponseStream();
+                if (stream == null)
                 {
                     throw new NullReferenceException("The call to GetResponseStream returned a null Stream!");
                 }
-                var streamReader = new StreamReader(j);
+                var streamReader = new StreamReader(stream);
 
                 // read everything from the start initialize whole stream
 
@@ -404,8 +402,7 @@ namespace MeldaRix.Services.FileTransfer
             if (hasError) {
                 throw new Exception(result["errorMessage"].ToString());
             }
-            var value = result["value"];
-            return value;
+            return result["value"];
         }
     }
 }
