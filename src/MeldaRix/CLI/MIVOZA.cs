@@ -30,8 +30,7 @@ namespace MeldaRix.CLI
 		private bool verbose;
 		private bool strictSync;
 		private bool debug;
-		private int timeout
-;
+		private int timeout;
 		private string fullArgs;
 		private string state;
 		private int lastPrinted;
@@ -325,8 +324,7 @@ namespace MeldaRix.CLI
 						bool ssOpen = false;
 						try
 						{
-							System.IO.FileStream byte1 = f.OpenRead();
-							byte1.Close();
+							f.OpenRead().Close();
 						}
 						catch
 						{
@@ -484,8 +482,7 @@ namespace MeldaRix.CLI
 							bool ssOpen = false;
 							try
 							{
-								System.IO.FileStream byte1 = checkFile.OpenRead();
-								byte1.Close();
+								checkFile.OpenRead().Close();
 							}
 							catch
 							{
@@ -983,11 +980,11 @@ namespace MeldaRix.CLI
 				{
 					state = methodR + "Getting data to upload " + localFile.FullName;
 					string encParams;
-					string startUrl;
+					string authID;
 					if ( ww.Authenticated )
 						encParams = ww.GetUploadEncParams( sfPath );
 					else
-						encParams = ww.GetUploadEncParamsAnon( sfPath, out startUrl );
+						encParams = ww.GetUploadEncParamsAnon( sfPath, out authID );
 					if ( !ww.Success )
 					{
 						Console.WriteLine("Failed to get encoded parameters for \"" + sfPath + "\"\nCODE "+ww.ErrorCode+"\n"+ww.ErrorMessage);
@@ -1142,11 +1139,11 @@ namespace MeldaRix.CLI
 			if (verbose)
 				LogInfo(state, false);
 			string encParams;
-			string startUrl;
+			string authID;
 			if ( ww.Authenticated )
 				encParams = ww.GetUploadEncParams( sfPath );
 			else
-				encParams = ww.GetUploadEncParamsAnon( sfPath, out startUrl );
+				encParams = ww.GetUploadEncParamsAnon( sfPath, out authID );
 			if ( !ww.Success )
 			{
 				Console.WriteLine("Failed to get encoded parameters for \"" + sfPath + "\"\nCODE "+ww.ErrorCode+"\n"+ww.ErrorMessage);
@@ -1288,8 +1285,7 @@ namespace MeldaRix.CLI
 			string response;
 			try
 			{
-				System.IO.FileStream byte1 = fi.OpenRead();
-				byte1.Close();
+				fi.OpenRead().Close();
 			}
 			catch
 			{
