@@ -60,9 +60,7 @@ namespace MeldaRix.Services
         /// </summary>
         public static byte[] GetBytes(byte[] data)
         {
-            var hashing = new MD5Managed();
-            var hashData = hashing.ComputeHash(data);
-            return hashData;
+            return new MD5Managed().ComputeHash(data);
         }
 
         /// <summary>
@@ -132,8 +130,7 @@ namespace MeldaRix.Services
                 fileStream.Close();
             }
 
-            var hash = md5.HashFinal();
-            return hash;
+            return md5.HashFinal();
         }
 
         /// <summary>
